@@ -1,0 +1,48 @@
+using System;
+using System.Net.Http;
+
+namespace Mailroom.Core.Models.System
+{
+	/// <summary>
+	/// Error entry carried in ApiResult.apiErrorMessages; errorCode is always 1 in every
+	/// constructor shown.
+	/// </summary>
+	public class ApiErrorMessage
+	{
+		public ApiErrorMessage()
+		{
+		}
+
+		public ApiErrorMessage(Exception ex)
+		{
+			string lmsgcomplete = "";
+			
+			// Only one level of InnerException is appended; deeper inner exceptions are not
+			// included.
+			lmsgcomplete = ex.Message;
+			if (ex.InnerException != null)
+			{
+				lmsgcomplete= lmsgcomplete + " inner:[ " + ex.InnerException.Message + " ]";
+			}
+		
+			this.errorCode = 1;
+			this.errorMessage = lmsgcomplete;
+			this.errorSeverity = ApiResultErrorSeverity.Error;
+
+			return;
+		}
+
+
+		public int errorCode { get; set; }
+		public ApiResultErrorSeverity errorSeverity { get; set; }
+		public string errorMessage { get; set; }
+	}
+
+	public enum ApiResultErrorSeverity
+	{
+		Info = 1,
+		Error = 2,
+		Succes = 3
+	}
+
+}

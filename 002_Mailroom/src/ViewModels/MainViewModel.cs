@@ -1,0 +1,16 @@
+using Mailroom.ViewModels;
+using Mailroom.Core.Models.System;
+using Mailroom.Core.Services.Data;
+using Mailroom.Views.Detail;
+namespace Mailroom.ViewModels
+{ 
+    /// <summary>
+    /// Carries only what BaseViewModel provides.
+    /// </summary>
+    public class MainViewModel : BaseViewModel
+    {
+        public MainViewModel() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Mailroom.ViewModels;
+using System.Windows.Controls;
+
+namespace Mailroom.Views
+{
+	public partial class JournalsPage : Page
+	{
+		public JournalsPage(JournalsViewModel viewModel)
+		{
+			// Assigned before InitializeComponent so XAML bindings find the view model
+			// immediately.
+			this.DataContext = viewModel;
+			this.InitializeComponent();
+		}
+	}
+}
