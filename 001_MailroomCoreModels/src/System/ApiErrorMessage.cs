@@ -42,7 +42,14 @@ namespace Mailroom.Core.Models.System
 	{
 		Info = 1,
 		Error = 2,
-		Succes = 3
+		Succes = 3,
+		info = Info,
+		Information = Info,
+		error = Error,
+		success = Succes,
+		Critical = 4,
+		Warning = 5,
+		CANCEL = 6
 	}
 
 }

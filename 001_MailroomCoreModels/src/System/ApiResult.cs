@@ -69,6 +69,9 @@ namespace Mailroom.Core.Models.System
 	{
 		Ok = 1,
 		NotOk = 2,
-		Error = 3
+		Error = 3,
+		Success = Ok,
+		OK = Ok,
+		success = Ok
 	}
 }

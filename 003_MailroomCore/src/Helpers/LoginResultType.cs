@@ -10,6 +10,8 @@ namespace Mailroom.Core.Helpers
         InvalidLicense,
         CancelledByUser,
         NoNetworkAvailable,
-        UnknownError
+        UnknownError,
+        Fail,
+        TenantNotFound
     }
 }

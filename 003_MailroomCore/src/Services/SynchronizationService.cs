@@ -34,6 +34,7 @@ namespace Mailroom.Core.Services
                     };
                     LocalDatabaseService.Add(existingPrefs);
                 }
+                RuntimePreferences.TerminalId = existingPrefs.TerminalId;
             }
             catch (Exception ex)
             {

@@ -79,7 +79,14 @@ namespace Mailroom.Core.Models.Data.Mail
     {
         From=0,
         To ,
-        Tags 
+        Tags ,
+        ArchiveEntity = 3,
+        FROM = From,
+        OBJECT_FROM = From,
+        TO = To,
+        OBJECT_TO = To,
+        TAG = Tags,
+        Tag = Tags
     } 
 
 
@@ -127,6 +134,7 @@ namespace Mailroom.Core.Models.Data.Mail
         Attach,
         Reference,
         ContactData,
+        ATTACHMENT = Attach,
     }
 
     /// <summary>
@@ -139,13 +147,15 @@ namespace Mailroom.Core.Models.Data.Mail
         InsertionDate,
         UpdateDate,
         Reference,
-        Subject
+        Subject,
+        createddatetime = InsertionDate
     }
 
     public enum MailOrder
     {
         Ascending = 0,
-        Descending = 1
+        Descending = 1,
+        desc = Descending
     }
 
 

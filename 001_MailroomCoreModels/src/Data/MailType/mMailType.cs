@@ -22,7 +22,7 @@ namespace Mailroom.Core.Models.Data.MailType
         public mJournal Journal { get; set; }
         public string Action { get; set; }
         public Guid syncId { get; set; }
-        public mSaftTDocumentClassification SaftTDocumentClassification { get; set; }
+        public mSaftTDocumentClassification.mSaftTDocumentClassification SaftTDocumentClassification { get; set; }
         /// <summary>
         /// Free text; no allowed values are enforced here.
         /// </summary>

@@ -30,7 +30,8 @@ namespace Mailroom.Core.Models.Data.Tag
     public enum TagAction
     {
         Ins=0,
-        Del=1
+        Del=1,
+        Mark=2
     }
 
     /// <summary>

@@ -7,6 +7,9 @@ namespace Mailroom.Core.Models.Data.User
     {
         Administrator = 0,
         MailHandler = 1,
-        User = 2
+        User = 2,
+        RoleAdministrator = Administrator,
+        RoleMailHandler = MailHandler,
+        RoleUser = User
     }
 }

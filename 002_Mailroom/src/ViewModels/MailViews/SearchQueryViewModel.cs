@@ -89,7 +89,7 @@ namespace Mailroom.ViewModels.MailViews
             return new mSearchQuery
             {
                 Page = Page,
-                SearchType = mSearchQuery.SearchQueryType.SIMPLE,
+                SearchType = mSearchQuery.SearchQueryType.Simple,
                 Query = Query,
                 TagId = TagId,
                 Amount = Amount,
@@ -104,12 +104,12 @@ namespace Mailroom.ViewModels.MailViews
         /// Accounting-style query: it filters by Year, Month and the four lookup ids, with
         /// Guid.Empty standing for no choice. It carries neither TagId nor ArchiveId.
         /// </summary>
-        public mSearchQuery ToCydaniaQuery()
+        public mSearchQuery ToContabQuery()
         {
             return new mSearchQuery
             {
                 Page = Page,
-                SearchType = mSearchQuery.SearchQueryType.CYDANIA,
+                SearchType = mSearchQuery.SearchQueryType.Contab,
                 Query = Query,
                 Amount = Amount,
                 Sort = Sort,
@@ -134,7 +134,7 @@ namespace Mailroom.ViewModels.MailViews
             return new mSearchQuery
             {
                 Page = Page,
-                SearchType = mSearchQuery.SearchQueryType.ADVANCE,
+                SearchType = mSearchQuery.SearchQueryType.Advanced,
                 Query = Query,
                 Amount = Amount,
                 TagId = TagId,

@@ -4,7 +4,6 @@ using Mailroom.Core.LocalModels;
 using Mailroom.Core.Models.Data;
 using Mailroom.Core.Models.Data.Tag;
 using Mailroom.Core.Models.System;
-using Mailroom.Core.Settings;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 

@@ -2,7 +2,6 @@ using Mailroom.Core.Helpers;
 using Mailroom.Core.LocalModels;
 using Mailroom.Core.LocalModels.Type;
 using Mailroom.Core.Models.System;
-using Mailroom.Core.Managers;
 using Mailroom.Core.Models.Data.mSaftTDocumentClassification;
 using Mailroom.Core.LocalModels.SaftTDocumentClassification;
 using Mailroom.Core.Models.Data.Mail;
