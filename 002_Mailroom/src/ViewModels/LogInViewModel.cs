@@ -110,7 +110,7 @@ namespace Mailroom.ViewModels
             StatusMessage = string.Empty;
 
             Core.Models.Runtime.RuntimePreferences.UserName = EmailLogin;
-            Core.Models.Runtime.RuntimePreferences.Password = EncryptionService.Encrypt(passwordBox.Password);
+            Core.Models.Runtime.RuntimePreferences.Password = ServerEncryptionService.Encrypt(passwordBox.Password);
 
             LoginResultType loginResult = await _identityService.LoginAsync();
 
