@@ -30,6 +30,8 @@ namespace Mailroom.Services
         private List<string> _workingOn;
         private bool IsProcessing;
 
+        public Guid JobId => _configuration.Id;
+
         public string Path
         {
             get

@@ -2,6 +2,7 @@ using MimeTypes;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mailroom.Core.Models.System;
 using Mailroom.Models.Scan;
 using Vintasoft.WpfTwain;
@@ -76,12 +77,23 @@ namespace Mailroom.Services
 
         public async void GetpixelResolution(string DSName, Action<List<ScanDPI>> success, Action<List<ApiErrorMessage>> messages)
         {
+            try
+            {
+                Vintasoft.WpfTwain.Device ds = this.deviceManager.Devices.Find(DSName);
+                success(ds.SupportedResolutions.Select(r => new ScanDPI { DPI = (short)r, Text = $"{r} DPI" }).ToList());
+            }
+            catch (Exception ex)
+            {
+                messages(new ApiResult<ScanDPI>(ex).apiErrorMessages);
+            }
         }
 
         public async void GetColorType(string DSName, Action<List<ScanColorType>> success, Action<List<ApiErrorMessage>> messages)
         {
             try
             {
+                Vintasoft.WpfTwain.Device ds = this.deviceManager.Devices.Find(DSName);
+                success(ds.SupportedPixelTypes.Select(p => new ScanColorType { Code = p, Text = p.ToString() }).ToList());
             }
             catch (Exception ex)
             {
@@ -120,6 +132,7 @@ namespace Mailroom.Services
 
 
                 List<string> acquiredImages = new List<string>();
+                Directory.CreateDirectory(ScanFilesPath);
 
                 // acquire images in modal state
                 AcquireModalState state;

@@ -13,7 +13,6 @@ using System.Linq;
 using Mailroom.Core.Services;
 using Mailroom.Core.LocalModels;
 using Mailroom.Core.Models.Data.MailType;
-using Mailroom.Views.Windows;
 using Mailroom.Views.Dialogs;
 using Mailroom.Core.Models.Data.Area;
 using Mailroom.Core.Models.Data.User;

@@ -1,5 +1,4 @@
 using AutoMapper;
-using AutoUpdaterDotNET;
 using MaterialDesignExtensions.Model;
 using Mailroom.Core.LocalModels;
 using Mailroom.Core.Models;
@@ -7,11 +6,8 @@ using Mailroom.Core.Models.Data.Department;
 using Mailroom.Core.Models.Data.Journal;
 using Mailroom.Core.Models.Data.Mail;
 using Mailroom.Core.Models.Data.MailType;
-using Mailroom.Core.Models.Data.MailView;
 using Mailroom.Core.Models.Data.Organization;
-using Mailroom.Core.Services.Api.Preferences;
 using Mailroom.Core.Services.Data;
-using Mailroom.Core.Services.Data.Context;
 using Mailroom.Helpers;
 using Mailroom.ViewModels.Controls;
 using Mailroom.ViewModels.Detail;
@@ -19,7 +15,6 @@ using Mailroom.ViewModels.MailViews;
 using Mailroom.Views;
 using Mailroom.Views.Dialogs;
 using Mailroom.Views.MailViews;
-using Mailroom.Views.MailViews.Filter;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -27,14 +22,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using Mailroom.Core.Models.Data.Tag;
-using Mailroom.ViewModels.DataGrid;
 using System.Collections.ObjectModel;
 
 using Mailroom.Language;
 using MaterialDesignThemes.Wpf;
 using Mailroom.Core.Models.System;
-using Mailroom.Core.Services.Data.Entities;
-using Mailroom.Core.Models.Data.InternalEntity;
 
 namespace Mailroom.ViewModels
 {

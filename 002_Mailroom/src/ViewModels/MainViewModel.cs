@@ -1,7 +1,6 @@
 using Mailroom.ViewModels;
 using Mailroom.Core.Models.System;
 using Mailroom.Core.Services.Data;
-using Mailroom.Views.Detail;
 namespace Mailroom.ViewModels
 { 
     /// <summary>

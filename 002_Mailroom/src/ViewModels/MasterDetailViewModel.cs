@@ -1,8 +1,6 @@
 using Mailroom.Contracts.ViewModels;
 using Mailroom.Core.Contracts.Services;
 using Mailroom.Core.Models;
-using Mailroom.Views.Mails;
-using AutoUpdaterDotNET;
 using Mailroom.ViewModels.MailViews;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,10 +1,8 @@
 using System;
 using Mailroom.Core.Services.Data;
 using Mailroom.Helpers;
-using Mailroom.Views.Windows;
 using System.Windows;
 using Mailroom.ViewModels;
-using Mailroom.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Mailroom.Language;
 using Mailroom.Core.Services;

@@ -8,11 +8,9 @@ using Mailroom.Helpers;
 using Mailroom.ViewModels.Detail;
 using Mailroom.Services;
 using Mailroom.Core.Models.Data.Organization;
-using Mailroom.Core.Models.Data.Invoice;
 using Mailroom.Core.Models.System;
 using System.Windows;
 using Mailroom.Core.Services.Data;
-using Mailroom.Core.Services.System;
 using Mailroom.Views.Dialogs;
 
 namespace Mailroom.ViewModels

@@ -1,9 +1,7 @@
 using Mailroom.Contracts.ViewModels;
 using Mailroom.Core.Contracts.Services;
-using Mailroom.Core.Models.Data.Invoice;
 using Mailroom.Core.Models.System;
 using Mailroom.Core.Services.Data;
-using Mailroom.Core.Services.System;
 using Mailroom.Helpers;
 using Mailroom.Models.Scan;
 using Mailroom.Services;

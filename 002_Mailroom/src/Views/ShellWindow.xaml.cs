@@ -2,7 +2,6 @@ using Mailroom.ViewModels;
 using MahApps.Metro.Controls;
 using System.Windows.Controls;
 using Mailroom.Contracts.Views;
-using Mailroom.Resources.Language;
 
 namespace Mailroom.Views
 {

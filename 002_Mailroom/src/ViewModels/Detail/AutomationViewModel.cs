@@ -10,8 +10,6 @@ using Mailroom.ViewModels.Controls;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Mailroom.Views.Contentor.Modal;
-using Mailroom.Views.Contentor;
 using Mailroom.Core.Models.Data.Tag;
 using Mailroom.Core.Models.Data.Mail;
 using Mailroom.Language;

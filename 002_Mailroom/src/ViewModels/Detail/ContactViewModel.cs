@@ -2,7 +2,6 @@ using Mailroom.Attributes;
 using Mailroom.Core.Models.Data.Contact;
 using Mailroom.Core.Models.Data.Organization;
 using Mailroom.Helpers;
-using Mailroom.Views.Contentor.Modal;
 using Mailroom.Views.Dialogs;
 using System;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Mailroom.Core.Interfaces.BaseModel;
 using Mailroom.Core.Models.Data;
 using Mailroom.Core.Models.Data.Contact;
 using Mailroom.Core.Models.Data.EntityArchiveStructure;

@@ -9,7 +9,6 @@ using Mailroom.Core.Models.Data.Tag;
 using Mailroom.Core.Models.System;
 using Mailroom.Core.Services;
 using Mailroom.Core.Services.Data;
-using Mailroom.Features.Context.Mails;
 using Mailroom.Helpers;
 using Mailroom.ViewModels.Controls;
 using Mailroom.ViewModels.Detail;
@@ -24,12 +23,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Mailroom.Services;
 using Mailroom.Views.Dialogs;
-using SpreadsheetLight;
-using Vintasoft.Imaging;
 using System.Collections.ObjectModel;
-using Mailroom.ViewModels.Dialogs;
-using Mailroom.Communication.EventArguments;
-using Mailroom.Communication.EventWaiters;
 using Mailroom.Core.Helpers;
 
 namespace Mailroom.ViewModels.MailViews
