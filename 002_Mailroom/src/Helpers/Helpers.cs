@@ -124,4 +124,33 @@ namespace Mailroom.Helpers
             }
         }
     }
+
+    /// <summary>
+    /// PasswordBoxCommand.Command on a PasswordBox runs the command with the PasswordBox itself
+    /// each time its password changes, so the view model can read it without a binding.
+    /// </summary>
+    public static class PasswordBoxCommand
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.RegisterAttached(
+            "Command", typeof(System.Windows.Input.ICommand), typeof(PasswordBoxCommand), new PropertyMetadata(null, OnCommandChanged));
+
+        public static System.Windows.Input.ICommand GetCommand(DependencyObject element) => (System.Windows.Input.ICommand)element.GetValue(CommandProperty);
+
+        public static void SetCommand(DependencyObject element, System.Windows.Input.ICommand value) => element.SetValue(CommandProperty, value);
+
+        private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is System.Windows.Controls.PasswordBox box)
+            {
+                box.PasswordChanged -= OnPasswordChanged;
+                box.PasswordChanged += OnPasswordChanged;
+            }
+        }
+
+        private static void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var box = (System.Windows.Controls.PasswordBox)sender;
+            GetCommand(box)?.Execute(box);
+        }
+    }
 }

@@ -159,11 +159,11 @@ namespace Mailroom.Models
                         SaveAttachmentPayload(mail, attachPayload, new List<mAttach>(), attachmentUploadCallback, successSaves =>
                         {
                             attachmentUploadCallback.Invoke();
-                        }, ShowErrors);
+                        }, ShowMessages);
                     }
                 },
                 () => { MailServiceSave(i - 1, m, attachPayload, mailUploadCallback, attachmentUploadCallback); },
-                ShowErrors);
+                ShowMessages);
         }
 
         public virtual void Validate()

@@ -67,6 +67,7 @@ namespace Mailroom.ViewModels
                     OnPropertyChanged("EmailLogin");
                 }
             }
+            else { Selected = _connections.First(); }
         }
 
         private void ConfigureInitialDatabase()

@@ -91,10 +91,8 @@ namespace Mailroom.ViewModels
             {
                 _viewType = value;
 
-                // The view page is always the vertical page, whatever the flag; only the persisted
-                // preference follows the flag, so the horizontal page is built but never shown
-                // from here.
-                _viewPage = _verticalViewPage;
+                // The flag picks the page: true the horizontal one, false the vertical one.
+                _viewPage = _viewType ? _horizontalViewPage : _verticalViewPage;
                 // Every assignment writes the flag back through the mail service, including the
                 // one made in the constructor with the value just read from it.
                 _mailService.SetMailView(_viewType);

@@ -120,6 +120,7 @@ namespace Mailroom.ViewModels
             OnPropertyChanged("DeleteVisiblity");
         }
         private LocalConnection _local;
+        private Guid _areaId;
 
         /// <summary>
         /// _deleteVisiblity is set only for the default host address; otherwise it keeps the
@@ -160,6 +161,7 @@ namespace Mailroom.ViewModels
 
             _areaService.ExistsArea(LocalUrl, Designation, (result) => 
             {
+                _areaId = result;
                 StatusMessage = (result != Guid.Empty) ? Resources.msg_NewConnectionHandshakeSuccessful : Resources.msg_NewConnectionAreaDoesNotExist;
             });
             
@@ -185,11 +187,12 @@ namespace Mailroom.ViewModels
             {
                 _local.Designation = Designation;
                 _local.Uri = LocalUrl;
+                if (_areaId != Guid.Empty) _local.AreaId = _areaId;
                 LocalDatabaseService.Update(_local);
             }
             else
                 LocalDatabaseService.Add<LocalConnection>(
-                new LocalConnection() { Id = Guid.NewGuid(), Designation = Designation, Uri = LocalUrl });
+                new LocalConnection() { Id = Guid.NewGuid(), Designation = Designation, Uri = LocalUrl, AreaId = _areaId });
 
             // The reload runs before the window closes, and Dialog must already be set by whoever
             // created the view model.

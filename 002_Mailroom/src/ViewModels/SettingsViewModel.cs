@@ -363,7 +363,7 @@ namespace Mailroom.ViewModels
                 AreaService service = ServiceProvider.GetService<AreaService>();
                 service.MailFolderCheck(EmailUsername, encryptedUserPassword, EmailServer, Convert.ToInt32(EmailPort), EmailFolder, delegate (bool result)
                 {
-                    MailFolderCheckResult = result ? Mailroom.Language.Resources.msg_EmailFolderOk : Mailroom.Language.Resources.msg_EmailFolderOk;
+                    MailFolderCheckResult = result ? Mailroom.Language.Resources.msg_EmailFolderOk : Mailroom.Language.Resources.msg_EmailFolderNotOk;
                     OnPropertyChanged("MailFolderCheckResult");
                 });
             }
@@ -485,9 +485,9 @@ namespace Mailroom.ViewModels
 
         private void PurgeFiles()
         {
-            // A null temp path becomes the empty string, which Directory.GetFiles rejects with an
-            // exception. Only top-level files are deleted; subfolders are left alone.
-            string[] files = Directory.GetFiles(RuntimePreferences.TempFilesPath ?? "");
+            // A missing temp folder holds nothing to delete. Only top-level files are deleted;
+            // subfolders are left alone.
+            string[] files = Directory.Exists(RuntimePreferences.TempFilesPath) ? Directory.GetFiles(RuntimePreferences.TempFilesPath) : new string[0];
 
             foreach(string file in files)
             {
@@ -504,7 +504,7 @@ namespace Mailroom.ViewModels
         /// </summary>
         private string UpdateFilesToPurgeCountStr()
         {
-            int filesToPurgeCount = Directory.GetFiles(RuntimePreferences.TempFilesPath ?? "").Count();
+            int filesToPurgeCount = Directory.Exists(RuntimePreferences.TempFilesPath) ? Directory.GetFiles(RuntimePreferences.TempFilesPath).Count() : 0;
             return $"{filesToPurgeCount} {Mailroom.Language.Resources.lbl_TempFiles}";
         }
 

@@ -31,11 +31,12 @@ namespace Mailroom.Views
 		}
 
 		/// <summary>
-		/// The side frame always shows the category navigation page.
+		/// The side frame shows the advanced search while its toggle is on, the category
+		/// navigation otherwise.
 		/// </summary>
 		private void HandleSideBar()
 		{
-			sideContent.Content = categoryNavigationPage;
+			sideContent.Content = AdvancedSearchToggle.IsChecked == true ? advanceSearchPage : categoryNavigationPage;
 		}
 
 		private void ExtraActions_Click(object sender, RoutedEventArgs e)

@@ -371,7 +371,7 @@ namespace Mailroom.ViewModels.MailViews
             OpenFileDialog fileDialog = new OpenFileDialog();
 
             DialogResult result = fileDialog.ShowDialog();
-            if (result == DialogResult.OK)
+            if (result == System.Windows.Forms.DialogResult.OK)
             {
                 SaveNewAttachment(fileDialog.FileName);
             }
