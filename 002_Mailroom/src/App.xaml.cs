@@ -6,6 +6,7 @@ using Mailroom.Core.Services.Data;
 using Mailroom.Models;
 using Mailroom.Services;
 using Mailroom.ViewModels;
+using Mailroom.ViewModels.MailViews;
 using Mailroom.Views;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -73,6 +74,7 @@ namespace Mailroom
             services.AddSingleton<IApplicationInfoService, ApplicationInfoService>();
             services.AddSingleton<IUserDataService, UserDataService>();
             services.AddSingleton<LanguageService>();
+            services.AddSingleton<ISampleDataService, SampleDataService>();
 
             // Windows
             services.AddTransient<ILogInWindow, LogInWindow>();
@@ -83,6 +85,24 @@ namespace Mailroom
             services.AddTransient<ShellDialogViewModel>();
 
             // Pages
+            services.AddTransient<MainViewModel>();
+            services.AddTransient<MainPage>();
+            services.AddTransient<TestViewModel>();
+            services.AddTransient<BlankPage>();
+            services.AddTransient<HorizontalMailViewModel>(sp => new HorizontalMailViewModel(sp.GetService<MailService>(), new SearchQueryViewModel(), false, mail => { }));
+            services.AddTransient<HorizontalMailPage>(sp => new HorizontalMailPage(sp.GetService<HorizontalMailViewModel>()));
+            services.AddTransient<VerticalMailViewModel>(sp => new VerticalMailViewModel(sp.GetService<MailService>(), new SearchQueryViewModel(), false, mail => { }));
+            services.AddTransient<VerticalMailPage>(sp => new VerticalMailPage(sp.GetService<VerticalMailViewModel>()));
+            services.AddTransient<ContentGridViewModel>();
+            services.AddTransient<ContentGridPage>();
+            services.AddTransient<ContentGridDetailViewModel>();
+            services.AddTransient<ContentGridDetailPage>();
+            services.AddTransient<DataGridViewModel>();
+            services.AddTransient<DataGridPage>();
+            services.AddTransient<MasterDetailViewModel>();
+            services.AddTransient<MasterDetailPage>();
+            services.AddTransient<DocumentsViewModel>();
+            services.AddTransient<DocumentsPage>();
             services.AddTransient<MailViewModel>();
             services.AddTransient<MailPage>();
             services.AddTransient<SettingsViewModel>();
