@@ -61,7 +61,8 @@ namespace MailroomServer
                 var entity = (IBaseEntity)await Body(ctx, types[controller]);
                 lock (store)
                 {
-                    if (store.Find(controller, entity.Id) == null) return NotOk<object>("Not found");
+                    if (entity is mArea changes && changes.Id == Guid.Empty) entity = store.ChangeArea(changes);
+                    if (entity == null || store.Find(controller, entity.Id) == null) return NotOk<object>("Not found");
                     return Ok(store.Save(controller, entity));
                 }
             });
@@ -201,7 +202,7 @@ namespace MailroomServer
 
             // Avatar
             app.MapGet("/api/Avatar/GetAvatar", (HttpContext ctx) => Picture(store, QueryId(ctx, "id").ToString()));
-            app.MapPost("/api/Avatar/PostAvatar", async (HttpContext ctx) => await SetPicture(store, QueryId(ctx, "id").ToString(), ctx));
+            app.MapPost("/api/Avatar/PostAvatar", async Task<IResult> (HttpContext ctx) => await SetPicture(store, QueryId(ctx, "id").ToString(), ctx));
             app.MapGet("/api/Avatar/DeleteAvatar/{id}", (Guid id) => SetPicture(store, id.ToString(), null));
             app.MapGet("/api/Avatar/GetUserAvatar", (HttpContext ctx) => SignedIn(store, ctx) is string user ? Picture(store, user) : Results.Unauthorized());
             app.MapPost("/api/Avatar/PostUserAvatar", async (HttpContext ctx) => SignedIn(store, ctx) is string user ? await SetPicture(store, user, ctx) : Results.Unauthorized());
@@ -216,8 +217,8 @@ namespace MailroomServer
             {
                 lock (store) return Ok(store.Rows("Area").Cast<mArea>().FirstOrDefault() is mArea area && Store.MailboxReachable(area, false));
             });
-            app.MapPost("/api/Area/MailConnectionCheck", async (HttpContext ctx) => Ok(Store.MailboxReachable(await Body<mArea>(ctx), false)));
-            app.MapPost("/api/Area/MailFolderCheck", async (HttpContext ctx) => Ok(Store.MailboxReachable(await Body<mArea>(ctx), true)));
+            app.MapPost("/api/Area/MailConnectionCheck", async Task<IResult> (HttpContext ctx) => Ok(Store.MailboxReachable(await Body<mArea>(ctx), false)));
+            app.MapPost("/api/Area/MailFolderCheck", async Task<IResult> (HttpContext ctx) => Ok(Store.MailboxReachable(await Body<mArea>(ctx), true)));
 
             // Department and Organization
             app.MapPost("/api/Department/AddUser", (HttpContext ctx) =>

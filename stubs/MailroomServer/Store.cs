@@ -92,9 +92,36 @@ namespace MailroomServer
                 mail.SearchHits = new List<mSearchHit>();
                 updatedOn[mail.Id] = DateTime.Now;
             }
+            if (row.GetType().GetProperty("EntityArchiveStructure")?.GetValue(row) is List<mEntityArchiveStructure> folders)
+            {
+                foreach (var gone in Rows("EntityArchiveStructure").Cast<mEntityArchiveStructure>().Where(f => f.EntityId == row.Id && !folders.Any(k => k.Id == f.Id)).ToList())
+                {
+                    Delete("EntityArchiveStructure", gone.Id);
+                }
+                foreach (var kept in folders)
+                {
+                    kept.EntityId = row.Id;
+                    Save("EntityArchiveStructure", kept);
+                }
+            }
             Table(controller)[row.Id] = row;
             Record(controller, row, "Ins");
             return row;
+        }
+
+        /// <summary>
+        /// An area update without an Id changes the given fields of the area.
+        /// </summary>
+        public mArea ChangeArea(mArea changes)
+        {
+            if (!(Rows("Area").FirstOrDefault() is mArea area)) return null;
+            area.EmailServer = changes.EmailServer ?? area.EmailServer;
+            area.EmailPort = changes.EmailPort != 0 ? changes.EmailPort : area.EmailPort;
+            area.EmailUserName = changes.EmailUserName ?? area.EmailUserName;
+            area.EmailPassword = changes.EmailPassword ?? area.EmailPassword;
+            area.EmailFolder = changes.EmailFolder ?? area.EmailFolder;
+            area.VatNumber = changes.VatNumber ?? area.VatNumber;
+            return area;
         }
 
         public IBaseEntity Delete(string controller, Guid id)
@@ -102,6 +129,10 @@ namespace MailroomServer
             var row = Find(controller, id);
             if (row == null) return null;
             Table(controller).Remove(id);
+            foreach (var owner in Rows("Department").Concat(Rows("Organization")))
+            {
+                (owner.GetType().GetProperty("EntityArchiveStructure").GetValue(owner) as List<mEntityArchiveStructure>)?.RemoveAll(f => f.Id == id);
+            }
             Record(controller, row, "Del");
             return row;
         }

@@ -1,3 +1,4 @@
+using Mailroom.Core.Models.Data.Area;
 using Mailroom.Core.Models.Data.Attach;
 using Mailroom.Core.Models.Data.Contact;
 using Mailroom.Core.Models.Data.Department;
@@ -195,10 +196,13 @@ namespace Mailroom.Core.Tests
         }
 
         [Fact]
-        public async Task MailFiledInAnArchiveFolderIsFoundByItAndByItsDepartment()
+        public async Task MailFiledInADepartmentsArchiveFolderIsFoundByItAndByTheDepartment()
         {
-            var department = await Call<mDepartment>((ok, msg) => new DepartmentService().Save(new mDepartment { Designation = "Archive dept" }, ok, msg));
-            var folder = await Call<mEntityArchiveStructure>((ok, msg) => new EntityArchiveStructureService().Save(new mEntityArchiveStructure { EntityId = department.Id, Tag = new mTag { Name = "2026 contracts" } }, ok, msg));
+            var departments = new DepartmentService();
+            var department = await Call<mDepartment>((ok, msg) => departments.Save(new mDepartment { Designation = "Archive dept" }, ok, msg));
+            var folder = new mEntityArchiveStructure { Id = Guid.NewGuid(), ParentId = department.Tag.Id, Tag = new mTag { Name = "2026 contracts" } };
+            department.EntityArchiveStructure.Add(folder);
+            await Call<mDepartment>((ok, msg) => departments.Update(department, ok, msg));
             var mail = await NewMail("Contract");
 
             Assert.True(await Call<bool>((ok, msg) => new EntityArchiveStructureService().SetMailToArchivePath(mail.Id, folder.Id, ok, msg)));
@@ -206,6 +210,22 @@ namespace Mailroom.Core.Tests
             var byDepartment = await Call<mMailPaginatedPayload>((ok, msg) => mailService.GetMails(new mSearchQuery { DepartmentId = department.Id, Amount = 10 }, ok, msg, () => { }));
             Assert.Equal(mail.Id, Assert.Single(byFolder.mails).Id);
             Assert.Equal(mail.Id, Assert.Single(byDepartment.mails).Id);
+
+            await Call<bool>((ok, msg) => new EntityArchiveStructureService().Delete(folder.Id, ok, msg));
+            Assert.Empty(departments.GetOneById(department.Id).EntityArchiveStructure);
+        }
+
+        [Fact]
+        public async Task MailAccountAndVatNumberAreSavedOnTheAreaAndChecked()
+        {
+            var areas = new AreaService();
+            await Call<mArea>((ok, msg) => areas.Update(new mArea { EmailServer = "imap.example.org", EmailPort = 993, EmailUserName = "inbox", EmailPassword = ServerEncryptionService.Encrypt("pw") }, ok, msg));
+            await Call<mArea>((ok, msg) => areas.Update(new mArea { VatNumber = "PT500000000" }, ok, msg));
+
+            var area = (await Call<List<mArea>>(areas.GetAll)).Single();
+            Assert.Equal(("imap.example.org", "PT500000000"), (area.EmailServer, area.VatNumber));
+            Assert.True(await Call<bool>((ok, msg) => areas.MailConnectionCheck(ok)));
+            Assert.False(await Call<bool>((ok, msg) => areas.MailFolderCheck("inbox", "x", "imap.example.org", 993, "", ok)));
         }
 
         [Fact]

@@ -121,9 +121,7 @@ namespace Mailroom.ViewModels
         {
             if (Selected != null)
             {
-                // The dialog title uses the department label resource although this deletes a mail
-                // type.
-                YesNoDialog yesNoDialog = new YesNoDialog(Resources.lbl_Department, Resources.msg_MailTypeEliminationConfirmation + " [ " + Selected.Designation + " ] ?",
+                YesNoDialog yesNoDialog = new YesNoDialog(Resources.hint_Journal, Resources.msg_MailTypeEliminationConfirmation + " [ " + Selected.Designation + " ] ?",
                     () => {
                         _journalService.Delete(j,
                             (data) => {

@@ -184,7 +184,7 @@ namespace Mailroom.ViewModels
             if (Selected != null)
             {
                 new YesNoDialog(
-                    Resources.lbl_Department,
+                    Resources.hint_MailType,
                     Resources.msg_MailTypeEliminationConfirmation + " [ " + Selected.Designation + " ] ?",
                     () =>
                     {

@@ -44,7 +44,7 @@ namespace Mailroom.ViewModels.Detail
             set
             {
                 _departmentusers = value;
-                OnPropertyChanged("Users");
+                OnPropertyChanged("DepartmentUsers");
             }
         }
 

@@ -49,7 +49,7 @@ namespace Mailroom.ViewModels.Detail
         {
             get { return _saftDocumentClassification; }
             set { _saftDocumentClassification = value;
-                OnPropertyChanged("SaftDocumentClassification");
+                OnPropertyChanged(nameof(SaftTDocumentClassification));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Mailroom.ViewModels.Detail
             Journal = new JournalViewModel();
             SaftTDocumentClassification = new SaftDocumentClassificationViewModel();
             OnPropertyChanged(nameof(Journal));
-            OnPropertyChanged("SaftDocumentClassification");
+            OnPropertyChanged(nameof(SaftTDocumentClassification));
         }
 
         

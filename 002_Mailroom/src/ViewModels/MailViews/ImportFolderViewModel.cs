@@ -59,8 +59,7 @@ namespace Mailroom.ViewModels.MailViews
                 OnPropertyChanged("ProgressText");
 
                 // Reaching 100 is what ends the import: the dialog closes and the summary message
-                // is shown. If the total attachment count is zero, the percentage is never
-                // computed to 100, so this branch is not reached.
+                // is shown.
                 if (value >= 100)
                 {
                     CloseDialog();
@@ -698,9 +697,9 @@ namespace Mailroom.ViewModels.MailViews
             ForceMainThreadAction(delegate
             {
                 _uploadedMails++;
-                // Progress is based on attachments, not documents. Integer division rounds down,
-                // e.g. 7 of 9 files gives 77.
-                ImportingToServerRate = ((_uploadedAttachments * 100) / _totalAttachments);
+                // Progress is based on attachments, or on documents when there are none. Integer
+                // division rounds down, e.g. 7 of 9 files gives 77.
+                ImportingToServerRate = _totalAttachments == 0 ? (_uploadedMails * 100) / _totalMails : ((_uploadedAttachments * 100) / _totalAttachments);
                 OnPropertyChanged("ImportingToServerRate");
                 OnPropertyChanged("ProgressText");
             });
