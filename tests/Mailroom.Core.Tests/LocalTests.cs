@@ -74,9 +74,19 @@ namespace Mailroom.Core.Tests
         }
 
         [Fact]
-        public void ResourcesGiveATextForAKey()
+        public void ResourcesGiveATextForAKeyInEachLanguage()
         {
-            Assert.Equal("Log in", Mailroom.Language.Resources.btn_LogIn);
+            try
+            {
+                Mailroom.Language.Resources.Culture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+                Assert.Equal("Log in", Mailroom.Language.Resources.btn_LogIn);
+                Mailroom.Language.Resources.Culture = System.Globalization.CultureInfo.GetCultureInfo("pt-PT");
+                Assert.Equal("Entrar", Mailroom.Language.Resources.btn_LogIn);
+            }
+            finally
+            {
+                Mailroom.Language.Resources.Culture = null;
+            }
         }
     }
 }
