@@ -322,7 +322,7 @@ namespace MailroomServer
                 {
                     if (form["grant_type"] != "password") return Results.BadRequest(new { error = "unsupported_grant_type" });
                     if (!Guid.TryParse(form["areaid"], out var areaId) || store.Find("Area", areaId) == null) return Results.NotFound();
-                    var known = store.Rows("User").Cast<mUser>().Any(u => u.AreaId == areaId && string.Equals(u.UserName, form["username"], StringComparison.OrdinalIgnoreCase));
+                    var known = store.Rows("User").Cast<mUser>().Any(u => u.AreaId == areaId && (string.Equals(u.UserName, form["username"], StringComparison.OrdinalIgnoreCase) || string.Equals(u.Email, form["username"], StringComparison.OrdinalIgnoreCase)));
                     if (!known || string.IsNullOrEmpty(form["password"])) return Results.BadRequest(new { error = "invalid_grant" });
                     return Results.BadRequest(new { error = "invalid_license" });
                 }

@@ -1,5 +1,4 @@
 using Mailroom.Core.Models.Settings;
-using SQLite;
 using System;
 
 namespace Mailroom.Core.LocalModels
@@ -7,27 +6,17 @@ namespace Mailroom.Core.LocalModels
     /// <summary>
     /// Cache row of mTag.
     /// </summary>
-    public class LocalTag : IBaseLocalEntity
+    public class LocalTag : BaseLocalEntity
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid AreaId { get; set; }
         public string Name { get; set; }
         public Int16 TagTypeCode { get; set; }
-
-        public void LoadAssociates()
-        {
-        }
     }
 
     /// <summary>
     /// Cache row of mAttach (MailService also uses it as its row type).
     /// </summary>
-    public class LocalAttach : IBaseLocalEntity
+    public class LocalAttach : BaseLocalEntity
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid AreaId { get; set; }
         public string FileName { get; set; }
         public string MimeType { get; set; }
         public Int64 Size { get; set; }
@@ -35,10 +24,6 @@ namespace Mailroom.Core.LocalModels
         public Int16 Status { get; set; }
         public Guid MailId { get; set; }
         public string Path { get; set; }
-
-        public void LoadAssociates()
-        {
-        }
     }
 
     public class LocalContact : BaseLocalEntityWithTag

@@ -24,41 +24,23 @@ namespace Mailroom.Core.LocalModels.SaftTDocumentClassification
 
 namespace Mailroom.Core.LocalModels.Area
 {
-    using SQLite;
-
-    public class LocalArea : IBaseLocalEntity
+    public class LocalArea : BaseLocalEntity
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid AreaId { get; set; }
         public string Designation { get; set; }
         public string EmailUserName { get; set; }
         public string EmailServer { get; set; }
         public Int32 EmailPort { get; set; }
         public string EmailFolder { get; set; }
         public string VatNumber { get; set; }
-
-        public void LoadAssociates()
-        {
-        }
     }
 }
 
 namespace Mailroom.Core.LocalModels.Avatar
 {
-    using SQLite;
-
-    public class LocalAvatar : IBaseLocalEntity
+    public class LocalAvatar : BaseLocalEntity
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid AreaId { get; set; }
         public Guid EntityId { get; set; }
         public byte[] Data { get; set; }
-
-        public void LoadAssociates()
-        {
-        }
     }
 }
 
@@ -70,18 +52,15 @@ namespace Mailroom.Core.LocalModels.EntityArchiveStructure
     /// <summary>
     /// Cache row of an archive folder; the folder's tag is read back by LoadAssociates.
     /// </summary>
-    public class LocalEntityArchiveStructure : IBaseLocalEntity
+    public class LocalEntityArchiveStructure : BaseLocalEntity
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid AreaId { get; set; }
         public Guid ParentId { get; set; }
         public Guid EntityId { get; set; }
         public Guid TagId { get; set; }
         [Ignore]
         public LocalTag Tag { get; set; }
 
-        public void LoadAssociates()
+        public override void LoadAssociates()
         {
             Tag = LocalDatabaseService.FindFirst<LocalTag>(q => q.Id == TagId);
         }
