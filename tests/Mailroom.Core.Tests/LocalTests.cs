@@ -74,6 +74,21 @@ namespace Mailroom.Core.Tests
         }
 
         [Fact]
+        public void ApplicationPropertiesAreSavedAndReadBackAsJson()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), $"mailroom-props-{Guid.NewGuid()}");
+            var files = new FileService();
+            Assert.Null(files.Read<System.Collections.IDictionary>(folder, "AppProperties.json"));
+
+            files.Save(folder, "AppProperties.json", new Dictionary<string, string> { ["Theme"] = "DarkBlue", ["Language"] = "Portuguese" });
+            var read = files.Read<System.Collections.IDictionary>(folder, "AppProperties.json");
+            Assert.Equal("DarkBlue", read["Theme"]);
+
+            files.Delete(folder, "AppProperties.json");
+            Assert.Null(files.Read<System.Collections.IDictionary>(folder, "AppProperties.json"));
+        }
+
+        [Fact]
         public void ResourcesGiveATextForAKeyInEachLanguage()
         {
             try
