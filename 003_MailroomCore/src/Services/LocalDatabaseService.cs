@@ -33,7 +33,7 @@ namespace Mailroom.Core.Services
             }
         }
 
-        private static T Run<T, R>(Func<SQLiteConnection, T> action)
+        private static TResult Run<TResult, TRow>(Func<SQLiteConnection, TResult> action)
         {
             lock (sync)
             {
@@ -41,7 +41,7 @@ namespace Mailroom.Core.Services
                 {
                     connection = new SQLiteConnection(databasePath);
                 }
-                connection.GetMapping(typeof(R), CreateFlags.ImplicitPK);
+                connection.GetMapping(typeof(TRow), CreateFlags.ImplicitPK);
                 return action(connection);
             }
         }
