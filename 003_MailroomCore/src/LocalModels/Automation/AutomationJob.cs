@@ -21,7 +21,6 @@ namespace Mailroom.Core.LocalModels.Automation
         public string AutomationTypeJob { get; set; }
         public string Path { get; set; }
         public Guid MailTypeId { get; set; }
-        public Guid AreaId { get; set; }
         [Ignore]
         public List<mTag> From { get; set; } = new List<mTag>();
         [Ignore]
