@@ -58,6 +58,7 @@ namespace Mailroom.Core.Tests
         public async System.Threading.Tasks.Task HandshakeCreatesTheTerminalOnceAndScanSettingsAreKept()
         {
             LocalDatabaseService.CreateTable<LocalPreferences>(false);
+            LocalDatabaseService.Add(new LocalPreferences { Id = Guid.NewGuid(), Username = "left by the login window" });
             await new SynchronizationService().InitialHandshakeAsync(e => throw new Exception(e), w => { });
             var terminal = LocalDatabaseService.FindFirst<LocalPreferences>().TerminalId;
             await new SynchronizationService().InitialHandshakeAsync(e => throw new Exception(e), w => { });

@@ -25,7 +25,7 @@ namespace Mailroom.Core.Services
             try
             {
                 var existingPrefs = LocalDatabaseService.FindFirst<LocalPreferences>();
-                if (existingPrefs == null || existingPrefs.TerminalId == Guid.Empty)
+                if (existingPrefs == null)
                 {
                     existingPrefs = new LocalPreferences
                     {
@@ -33,6 +33,11 @@ namespace Mailroom.Core.Services
                         TerminalId = Guid.NewGuid()
                     };
                     LocalDatabaseService.Add(existingPrefs);
+                }
+                else if (existingPrefs.TerminalId == Guid.Empty)
+                {
+                    existingPrefs.TerminalId = Guid.NewGuid();
+                    LocalDatabaseService.Update(existingPrefs);
                 }
                 RuntimePreferences.TerminalId = existingPrefs.TerminalId;
             }
