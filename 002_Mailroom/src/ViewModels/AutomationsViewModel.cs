@@ -26,6 +26,7 @@ namespace Mailroom.ViewModels
             set
             {
                 Set(ref _selected, value);
+                Command_Remove.OnCanExecuteChanged();
                 if (value != null) Detail = new AutomationViewModel(value, _service, LoadJobs);
             }
         }
