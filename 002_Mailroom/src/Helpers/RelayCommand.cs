@@ -8,7 +8,13 @@ namespace Mailroom.Helpers
         private readonly Action _execute;
         private readonly Func<bool> _canExecute;
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { _canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public RelayCommand(Action execute, Func<bool> canExecute = null)
         {
@@ -20,7 +26,7 @@ namespace Mailroom.Helpers
 
         public void Execute(object parameter) => _execute();
 
-        public void OnCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void OnCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class RelayCommand<T> : ICommand
@@ -28,7 +34,13 @@ namespace Mailroom.Helpers
         private readonly Action<T> _execute;
         private readonly Func<T, bool> _canExecute;
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { _canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public RelayCommand(Action<T> execute, Func<T, bool> canExecute = null)
         {
@@ -40,6 +52,6 @@ namespace Mailroom.Helpers
 
         public void Execute(object parameter) => _execute((T)parameter);
 
-        public void OnCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void OnCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

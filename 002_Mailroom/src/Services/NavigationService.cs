@@ -18,7 +18,7 @@ namespace Mailroom.Services
 
         public event EventHandler<string> Navigated;
 
-        public bool CanGoBack => _frame.CanGoBack;
+        public bool CanGoBack => _frame != null && _frame.CanGoBack;
 
         public NavigationService(IPageService pageService)
         {

@@ -230,6 +230,36 @@ namespace Mailroom.ViewModels
         private Guid _selectedDep = Guid.Empty;
         private Guid _selectedOrg = Guid.Empty;
 
+        /// <summary>
+        /// The tag id of the department chosen in the category page; the mails are filtered by it.
+        /// </summary>
+        public Guid SelectedDep
+        {
+            get => _selectedDep;
+            set
+            {
+                resetSelected();
+                Set(ref _selectedDep, value, nameof(MailViewModel.SelectedDep));
+                if (value != Guid.Empty)
+                    HandleSelected(_selectedDep, SelectedType.Dep);
+            }
+        }
+
+        /// <summary>
+        /// The tag id of the organization chosen in the category page; the mails are filtered by it.
+        /// </summary>
+        public Guid SelectedOrg
+        {
+            get => _selectedOrg;
+            set
+            {
+                resetSelected();
+                Set(ref _selectedOrg, value, nameof(MailViewModel.SelectedOrg));
+                if (value != Guid.Empty)
+                    HandleSelected(_selectedOrg, SelectedType.Org);
+            }
+        }
+
         private Dictionary<BaseNavigationItem, Guid> _navigationItemTag;
         private Dictionary<Guid, Guid> _navigationItemIdTag;
         private List<string> _navigationItemsDepFull;
@@ -389,6 +419,8 @@ namespace Mailroom.ViewModels
 
 
 
+            // Each list is filled in a callback after the category page has bound it, so it is then
+            // handed on as a new list on the UI thread: a binding reads only another list again.
             listOrganizations = new List<OrganizationViewModel>();
             _organizationService.GetAll((data) =>
             {
@@ -398,6 +430,7 @@ namespace Mailroom.ViewModels
                 {
                     listOrganizations.Add(new OrganizationViewModel(organization, _organizationService, null, null));
                 }
+                ForceMainThreadAction(() => { listOrganizations = listOrganizations.ToList(); OnPropertyChanged(nameof(listOrganizations)); });
             }, ShowMessages);
 
             listDepartments = new List<DepartmentViewModel>();
@@ -407,6 +440,7 @@ namespace Mailroom.ViewModels
                 {
                     listDepartments.Add(new DepartmentViewModel(dep, _departmentService, null, null));
                 }
+                ForceMainThreadAction(() => { listDepartments = listDepartments.ToList(); OnPropertyChanged(nameof(listDepartments)); });
             }, ShowMessages);
 
             listMailTypes = new List<Mailroom.ViewModels.Detail.MailTypeViewModel>();
@@ -416,6 +450,7 @@ namespace Mailroom.ViewModels
                 {
                     listMailTypes.Add(new Mailroom.ViewModels.Detail.MailTypeViewModel(q));
                 });
+                ForceMainThreadAction(() => { listMailTypes = listMailTypes.ToList(); OnPropertyChanged(nameof(listMailTypes)); });
             }, ShowMessages);
 
             listJournals = new List<JournalViewModel>();
@@ -425,6 +460,7 @@ namespace Mailroom.ViewModels
                 {
                     listJournals.Add(new JournalViewModel(q));
                 });
+                ForceMainThreadAction(() => { listJournals = listJournals.ToList(); OnPropertyChanged(nameof(listJournals)); });
             }, ShowMessages);
             listYears = new List<string>();
             _mailService.GetAvailableYears((data) =>
@@ -433,6 +469,7 @@ namespace Mailroom.ViewModels
                 {
                     listYears.Add(q);
                 });
+                ForceMainThreadAction(() => { listYears = listYears.ToList(); OnPropertyChanged(nameof(listYears)); });
             }, ShowMessages);
 
             // Each month label starts with its two-digit number, so "03 - " plus the localized

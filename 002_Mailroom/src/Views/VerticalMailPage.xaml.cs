@@ -143,6 +143,7 @@ namespace Mailroom.Views
         /// </summary>
         private void ExtraActions_Click(object sender, RoutedEventArgs e)
         {
+            ((Control)sender).ContextMenu.DataContext = DataContext;
             ((Control)sender).ContextMenu.IsOpen = true;
         }
     }

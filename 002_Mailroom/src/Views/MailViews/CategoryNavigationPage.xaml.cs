@@ -1,4 +1,5 @@
 using Mailroom.ViewModels;
+using Mailroom.ViewModels.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +16,15 @@ namespace Mailroom.Views.MailViews
         {
             InitializeComponent();
             DataContext = viewModel;
+        }
+
+        /// <summary>
+        /// Choosing an archive folder shows the mails filed in it.
+        /// </summary>
+        private void ArchiveFolder_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (e.NewValue is ArchiveTreeStructureViewModel folder)
+                ((MailViewModel)DataContext).HandleSelected(folder.Id, MailViewModel.SelectedType.Archive);
         }
 
         /// <summary>
