@@ -9,6 +9,7 @@ using Mailroom.Core.Models.Data.MailType;
 using Mailroom.Core.Models.Data.Organization;
 using Mailroom.Core.Models.Data.Tag;
 using Mailroom.Core.Models.Data.User;
+using Mailroom.Core.Models.Runtime;
 using Mailroom.Core.Models.System;
 using Mailroom.Core.Services;
 using Mailroom.Core.Services.Data;
@@ -141,6 +142,31 @@ namespace Mailroom.Core.Tests
             var stream = await Call<Stream>((ok, msg) => attachService.GetAttach(attach.Id, p => { }, ok, msg));
             Assert.Equal(bytes, ((MemoryStream)stream).ToArray());
             Assert.Equal(1, (await Call<List<mAttach>>((ok, msg) => mailService.GetAttachesByMail(attach.MailId, ok, msg))).Single().Status);
+        }
+
+        [Fact]
+        public async Task AnUploadThatFailsIsReportedAndTheNextQueuedOneGoesOn()
+        {
+            var bytes = Encoding.UTF8.GetBytes("after the failure");
+            var attach = await NewAttach(await NewMail("Queued"), bytes, "queued.txt");
+            var baseUri = RuntimePreferences.BaseUri;
+            var failed = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            try
+            {
+                RuntimePreferences.BaseUri = "http://127.0.0.1:9";
+                FileUploaderService.AddFileToUpload(new FileUploadEntry(attach.Id, bytes, null, () => failed.TrySetResult("done"), messages =>
+                {
+                    RuntimePreferences.BaseUri = baseUri;
+                    failed.TrySetResult("failed");
+                }));
+                var next = Upload(attach.Id, bytes);
+                Assert.Equal("failed", await failed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+                Assert.True(await next);
+            }
+            finally
+            {
+                RuntimePreferences.BaseUri = baseUri;
+            }
         }
 
         [Fact]

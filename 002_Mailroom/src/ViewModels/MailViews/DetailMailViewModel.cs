@@ -164,9 +164,9 @@ namespace Mailroom.ViewModels.MailViews
             Subject = template.Subject;
             Body = template.Body;
             BodyFormatted = template.BodyFormatted;
-            FromPayload = template.FromPayload;
-            ToPayload = template.ToPayload;
-            TagPayload = template.TagPayload;
+            FromPayload = new MultipleTag2ViewModel(template.FromPayload.GetTags(), mMailTagCollectionType.OBJECT_FROM);
+            ToPayload = new MultipleTag2ViewModel(template.ToPayload.GetTags(), mMailTagCollectionType.OBJECT_TO);
+            TagPayload = new MultipleTag2ViewModel(template.TagPayload.GetTags(), mMailTagCollectionType.TAG);
             
             // This shares the template's collection instead of copying it, so changes through
             // either view model show up in both.
@@ -294,6 +294,7 @@ namespace Mailroom.ViewModels.MailViews
                 _mailService.Save(mail, mail => {
 
                     Id = mail.Id;
+                    SaveRichTextImagesCallback();
 
                     // With no attachments the dialog closes as soon as the mail is stored;
                     // otherwise it closes only after the last attachment record is created, not
@@ -469,8 +470,12 @@ namespace Mailroom.ViewModels.MailViews
             }, messageCallback);
         }
 
+        /// <summary>
+        /// A mail not saved yet keeps its pasted images until ExecuteSaveNewMail has its Id.
+        /// </summary>
         void SaveRichTextImagesCallback()
         {
+            if (Id == Guid.Empty) return;
             if (RichTextBody.NewImages.Count != 0)
             {
                 foreach (var entry in RichTextBody.NewImages)
@@ -511,6 +516,7 @@ namespace Mailroom.ViewModels.MailViews
 
                     }, ShowMessages);
                 }
+                RichTextBody.NewImages.Clear();
             }
         }
 

@@ -2,6 +2,7 @@ using Mailroom.ViewModels.Controls;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 
 namespace Mailroom.Views.Controls
@@ -16,10 +17,19 @@ namespace Mailroom.Views.Controls
         {
             InitializeComponent();
             DataObject.AddPastingHandler(editor, OnPaste);
-            DataContextChanged += (s, e) =>
-            {
-                if (e.NewValue is RichTextUserControlViewModel viewModel) editor.Document = viewModel.Document;
-            };
+            DataContextChanged += (s, e) => ShowDocument();
+            Loaded += (s, e) => ShowDocument();
+        }
+
+        /// <summary>
+        /// Both mail pages show the same mail, and a document stands in one editor only: the shown
+        /// editor takes it, and the one that holds it (the other page's) is handed an empty one.
+        /// </summary>
+        private void ShowDocument()
+        {
+            if (ViewModel == null || !IsLoaded || editor.Document == ViewModel.Document) return;
+            if (ViewModel.Document.Parent is RichTextBox owner) owner.Document = new FlowDocument();
+            editor.Document = ViewModel.Document;
         }
 
         private RichTextUserControlViewModel ViewModel => DataContext as RichTextUserControlViewModel;

@@ -118,7 +118,7 @@ namespace Mailroom.Core.Services.Data
         {
             try
             {
-                Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     // If this length request fails, no seek happens and the whole stream is sent
                     // from its current position.
@@ -172,7 +172,9 @@ namespace Mailroom.Core.Services.Data
             }
             catch (Exception ex)
             {
+                // A failed request (no server, a reset connection) ends the upload as failed.
                 messages(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
+                success(false);
             }
         }
 
