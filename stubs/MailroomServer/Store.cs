@@ -72,6 +72,13 @@ namespace MailroomServer
             {
                 folder.Tag = EnsureTag(folder.Tag, null);
                 folder.TagId = folder.Tag?.Id ?? Guid.Empty;
+                // A folder saved on its own joins the folders of its department or organization.
+                var owner = Find("Department", folder.EntityId) ?? Find("Organization", folder.EntityId);
+                if (owner?.GetType().GetProperty("EntityArchiveStructure").GetValue(owner) is List<mEntityArchiveStructure> ownerFolders)
+                {
+                    ownerFolders.RemoveAll(f => f.Id == folder.Id);
+                    ownerFolders.Add(folder);
+                }
             }
             foreach (var list in TagLists(row))
             {

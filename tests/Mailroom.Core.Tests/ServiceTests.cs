@@ -226,9 +226,9 @@ namespace Mailroom.Core.Tests
         {
             var departments = new DepartmentService();
             var department = await Call<mDepartment>((ok, msg) => departments.Save(new mDepartment { Designation = "Archive dept" }, ok, msg));
-            var folder = new mEntityArchiveStructure { Id = Guid.NewGuid(), ParentId = department.Tag.Id, Tag = new mTag { Name = "2026 contracts" } };
-            department.EntityArchiveStructure.Add(folder);
-            await Call<mDepartment>((ok, msg) => departments.Update(department, ok, msg));
+            var folder = await Call<mEntityArchiveStructure>((ok, msg) => new EntityArchiveStructureService().Save(
+                new mEntityArchiveStructure { ParentId = department.Tag.Id, EntityId = department.Id, Tag = new mTag { Name = "2026 contracts" } }, ok, msg));
+            Assert.Equal(folder.Id, Assert.Single(departments.GetOneById(department.Id).EntityArchiveStructure).Id);
             var mail = await NewMail("Contract");
 
             Assert.True(await Call<bool>((ok, msg) => new EntityArchiveStructureService().SetMailToArchivePath(mail.Id, folder.Id, ok, msg)));

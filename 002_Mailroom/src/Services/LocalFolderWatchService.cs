@@ -140,6 +140,9 @@ namespace Mailroom.Services
         {
             if (e.ChangeType == WatcherChangeTypes.Created)
             {
+                // A folder created inside the watched one is not a file to import.
+                if (Directory.Exists(e.FullPath)) return;
+
                 FileInfo newFile = new FileInfo(e.FullPath);
 
                 // For a file named like ".mailroomfolderwatchlog", the whole name is the
@@ -227,13 +230,33 @@ namespace Mailroom.Services
         /// <summary>
         /// Runs a chain of steps: load the mail type, save the mail, attach the file to the saved
         /// mail, then queue the upload. result(true) is reported only from the upload's completion
-        /// callback.
+        /// callback; the first failure of any step (an error message, or a file or server that
+        /// can't be read) reports result(false), once, so the queue goes on.
         /// </summary>
         private void GenerateMailEntry(AutomationJob configuration, string path, Action<bool> result)
         {
+            var ended = false;
+            Action<bool> end = isSuccessful => { if (!ended) { ended = true; result(isSuccessful); } };
+            Action<List<ApiErrorMessage>> messageCallback = messages =>
+            {
+                _messageCallback(messages);
+                if (messages != null && messages.Any(m => m.errorSeverity == ApiResultErrorSeverity.Error || m.errorSeverity == ApiResultErrorSeverity.Critical)) end(false);
+            };
+
             FileInfo fileInfo = new FileInfo(path);
 
-            mMailType mailType = ServiceProvider.GetService<MailTypeService>().GetOneById(configuration.MailTypeId, true);
+            mMailType mailType;
+            long size;
+            try
+            {
+                mailType = ServiceProvider.GetService<MailTypeService>().GetOneById(configuration.MailTypeId, true);
+                size = fileInfo.Length;
+            }
+            catch (Exception ex)
+            {
+                messageCallback(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
+                return;
+            }
 
             mMail newMail = new mMail
             {
@@ -251,7 +274,7 @@ namespace Mailroom.Services
             {
                 FileName = fileInfo.Name,
                 MimeType = MimeTypeMap.GetMimeType(fileInfo.Extension),
-                Size = fileInfo.Length,
+                Size = size,
                 Path = path,
                 Hash = "folderwatchHash"
             };
@@ -275,12 +298,12 @@ namespace Mailroom.Services
 
                     Mailroom.Core.Services.FileUploaderService.AddFileToUpload(new FileUploadEntry(id, attachPath, size, downloadProgress, () =>
                     {
-                        result(true);
+                        end(true);
                     },
-                    _messageCallback));
-                }, _messageCallback);
+                    messageCallback));
+                }, messageCallback);
 
-            }, _messageCallback);
+            }, () => end(false), messageCallback);
         }
     }
 }

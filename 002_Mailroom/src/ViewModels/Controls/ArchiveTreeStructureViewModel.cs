@@ -18,6 +18,7 @@ namespace Mailroom.ViewModels.Controls
     {
         private readonly Guid _entityId;
         private readonly Action _reload;
+        private Guid _rootTagId;
         private ArchiveTreeStructureViewModel _parent;
         private string _name;
         private string _newFolderName;
@@ -60,7 +61,8 @@ namespace Mailroom.ViewModels.Controls
         {
             _entityId = entityId;
             _reload = reload;
-            Command_AddFolder = new RelayCommand(AddFolder, () => !IsReadOnly);
+            // A folder is saved at once, so it needs an entity that is stored already.
+            Command_AddFolder = new RelayCommand(AddFolder, () => !IsReadOnly && _entityId != Guid.Empty);
             Command_RemoveFolder = new RelayCommand(RemoveFolder, () => !IsReadOnly);
         }
 
@@ -72,6 +74,7 @@ namespace Mailroom.ViewModels.Controls
         public void SetArchiveStructure(List<mEntityArchiveStructure> rows, Guid rootTagId, bool readOnly)
         {
             IsReadOnly = readOnly;
+            _rootTagId = rootTagId;
             Children.Clear();
             AddChildren(this, rows ?? new List<mEntityArchiveStructure>(), rootTagId);
         }
@@ -102,15 +105,19 @@ namespace Mailroom.ViewModels.Controls
         }
 
         /// <summary>
-        /// Adds a folder named NewFolderName under the selected folder, or at the top.
+        /// Saves a folder named NewFolderName on the server, under the selected folder or at the
+        /// top (under the entity's tag), then reloads the tree.
         /// </summary>
         private void AddFolder()
         {
             if (string.IsNullOrWhiteSpace(NewFolderName)) return;
-            var parent = Descendants.FirstOrDefault(n => n.IsSelected) ?? this;
-            parent.Children.Add(new ArchiveTreeStructureViewModel(_entityId, _reload) { Id = Guid.NewGuid(), Name = NewFolderName.Trim(), _parent = parent });
-            parent.IsExpanded = true;
-            NewFolderName = null;
+            var parent = Descendants.FirstOrDefault(n => n.IsSelected);
+            var folder = new mEntityArchiveStructure { ParentId = parent?.Id ?? _rootTagId, EntityId = _entityId, Tag = new mTag { Name = NewFolderName.Trim() } };
+            ServiceProvider.GetService<EntityArchiveStructureService>().Save(folder, saved => ForceMainThreadAction(() =>
+            {
+                NewFolderName = null;
+                _reload?.Invoke();
+            }), ShowMessages);
         }
 
         /// <summary>

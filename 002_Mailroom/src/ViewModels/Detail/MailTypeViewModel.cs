@@ -38,8 +38,7 @@ namespace Mailroom.ViewModels.Detail
         public string Direction { get; set; }
         
         /// <summary>
-        /// Choices for SaftTDocumentClassification; it is only set for a mail type that is already
-        /// stored.
+        /// Choices for SaftTDocumentClassification.
         /// </summary>
         public List<SaftDocumentClassificationViewModel> lstSaftDocumentClassification { get; set; }
 
@@ -95,24 +94,22 @@ namespace Mailroom.ViewModels.Detail
         {
             _mailTypeService = typeService;
             _successCallback = successCallback;
-            // The lookup lists are only filled for a stored mail type, so for a new one
-            // lstJournal, lstSaftDocumentClassification and lstDirections stay null.
+            // The lookup lists are filled for a new mail type too.
+            lstJournal = listjournal;
+            lstSaftDocumentClassification = listsaft;
+            lstDirections = new List<Direction>()
+            {
+                new Direction(){Code = "R", Designation = "Recepção"},
+                new Direction(){Code = "E", Designation = "Envio"}
+            };
             if (t.Id != Guid.Empty)
             {
-
-                lstJournal = listjournal;
                 // The current ledger and class are taken from the shared lists by Id, so that
-                // selection matches one of the bound items.
-                this.Journal = lstJournal.Find(q => q.Id == t.Journal.Id);
+                // selection matches one of the bound items; a type without them selects none.
+                this.Journal = lstJournal.Find(q => q.Id == t.Journal?.Id);
                 OnPropertyChanged(nameof(this.Journal));
-                lstSaftDocumentClassification = listsaft;
-                this.SaftTDocumentClassification = lstSaftDocumentClassification.Find(q => q.Id == t.SaftTDocumentClassification.Id);
+                this.SaftTDocumentClassification = lstSaftDocumentClassification.Find(q => q.Id == t.SaftTDocumentClassification?.Id);
                 OnPropertyChanged(nameof(this.SaftTDocumentClassification));
-                lstDirections = new List<Direction>()
-                {
-                    new Direction(){Code = "R", Designation = "Recepção"},
-                    new Direction(){Code = "E", Designation = "Envio"}
-                };
                 OnPropertyChanged(nameof(this.Direction));
             }
 
