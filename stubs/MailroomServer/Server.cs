@@ -3,8 +3,8 @@
 // Newtonsoft JSON of the 001 models, ApiResult<T>), computed from what the client sends. The
 // /api routes need no token. The signed-in user of the user-avatar and password routes is the
 // one named in the X-Mailroom-User header. It is also the licence server: /Token refuses the
-// licence of every known user. OCR, barcode reading and the mailbox are plain stand-ins (see
-// Store.cs).
+// licence of every known user. OCR reads text files and PDFs (PdfPig); images, barcode reading
+// beyond that text and the mailbox are plain stand-ins (see Store.cs).
 using Mailroom.Core.Models.Data.Area;
 using Mailroom.Core.Models.Data.Attach;
 using Mailroom.Core.Models.Data.Avatar;

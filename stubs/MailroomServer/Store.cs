@@ -1,7 +1,7 @@
 // Stand-in for the Mailroom API server's data (see Server.cs): every row, file and change in
-// memory. OCR is a plain stand-in (the text of a text file, nothing for other files), barcodes
-// are read from the fiscal QR text ("A:...*B:...") found in a text file, and the mailbox, a host
-// we don't have, never holds anything new.
+// memory. OCR reads the text of a text file or of a PDF (with PdfPig); images stay without text,
+// a plain stand-in. Barcodes are read from the fiscal QR text ("A:...*B:...") in that OCR text,
+// and the mailbox, a host we don't have, never holds anything new.
 using Mailroom.Core.Models.Data.Area;
 using Mailroom.Core.Models.Data.Attach;
 using Mailroom.Core.Models.Data.BarCode;
@@ -18,6 +18,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using UglyToad.PdfPig;
+using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 
 namespace MailroomServer
 {
@@ -90,6 +92,12 @@ namespace MailroomServer
                 {
                     mail.InsertedOn = stored.InsertedOn;
                     mail.Sequence = stored.Sequence;
+                    // Senders, recipients, tags and the archive folder of a stored mail change
+                    // through SetTags and the archive routes, not through its save.
+                    mail.From = stored.From;
+                    mail.To = stored.To;
+                    mail.Tags = stored.Tags;
+                    mail.EntityArchiveStructureId = stored.EntityArchiveStructureId;
                 }
                 else
                 {
@@ -117,7 +125,8 @@ namespace MailroomServer
         }
 
         /// <summary>
-        /// An area update without an Id changes the given fields of the area.
+        /// An area update without an Id changes the given fields of the area; an empty password
+        /// keeps the stored one.
         /// </summary>
         public mArea ChangeArea(mArea changes)
         {
@@ -125,7 +134,7 @@ namespace MailroomServer
             area.EmailServer = changes.EmailServer ?? area.EmailServer;
             area.EmailPort = changes.EmailPort != 0 ? changes.EmailPort : area.EmailPort;
             area.EmailUserName = changes.EmailUserName ?? area.EmailUserName;
-            area.EmailPassword = changes.EmailPassword ?? area.EmailPassword;
+            area.EmailPassword = string.IsNullOrEmpty(changes.EmailPassword) ? area.EmailPassword : changes.EmailPassword;
             area.EmailFolder = changes.EmailFolder ?? area.EmailFolder;
             area.VatNumber = changes.VatNumber ?? area.VatNumber;
             return area;
@@ -258,10 +267,24 @@ namespace MailroomServer
             if (files[attach.Id].Length >= attach.Size) attach.Status = 1;
         }
 
+        /// <summary>
+        /// The text of a text file, or of a PDF as PdfPig reads it (nothing while its upload is
+        /// incomplete); images and other files have none.
+        /// </summary>
         public string Ocr(mAttach attach)
         {
             var isText = (attach.MimeType ?? "").StartsWith("text/") || (attach.FileName ?? "").EndsWith(".txt", StringComparison.OrdinalIgnoreCase);
-            return isText ? Encoding.UTF8.GetString(FileOf(attach.Id)) : "";
+            if (isText) return Encoding.UTF8.GetString(FileOf(attach.Id));
+            if (attach.MimeType != "application/pdf" && !(attach.FileName ?? "").EndsWith(".pdf", StringComparison.OrdinalIgnoreCase)) return "";
+            try
+            {
+                using (var pdf = PdfDocument.Open(FileOf(attach.Id)))
+                    return string.Join("\n", pdf.GetPages().Select(page => ContentOrderTextExtractor.GetText(page)));
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         public IEnumerable<mTag> TagsIn(IEnumerable<string> texts)

@@ -19,6 +19,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 using static Mailroom.Core.Tests.ServerFixture;
 
@@ -37,7 +41,7 @@ namespace Mailroom.Core.Tests
 
         private async Task<mAttach> NewAttach(mMail mail, byte[] bytes, string name)
         {
-            var attach = new mAttach { FileName = name, MimeType = "text/plain", Size = bytes.Length, Mail = mail };
+            var attach = new mAttach { FileName = name, MimeType = name.EndsWith(".pdf") ? "application/pdf" : "text/plain", Size = bytes.Length, Mail = mail };
             return await Call<mAttach>((ok, msg) => mailService.AddAttach(attach, ok, msg));
         }
 
@@ -95,6 +99,10 @@ namespace Mailroom.Core.Tests
             var read = mailService.GetOneById(mail.Id);
             Assert.Equal("Bank", Assert.Single(read.From).Name);
             Assert.Empty(read.Tags);
+
+            // The edited mail is saved again without its lists, as the detail page sends it.
+            await Call<mMail>((ok, msg) => mailService.Save(new mMail { Id = mail.Id, Subject = "Tagged again", Date = DateTime.Today }, ok, msg));
+            Assert.Equal("Bank", Assert.Single(mailService.GetOneById(mail.Id).From).Name);
         }
 
         [Fact]
@@ -170,11 +178,13 @@ namespace Mailroom.Core.Tests
         }
 
         [Fact]
-        public async Task OcrSuggestsTheExistingTagsFoundInTheText()
+        public async Task OcrOfAPdfSuggestsTheExistingTagsFoundInItsText()
         {
             await NewMail("Tag source", "Zephyr Holdings");
-            var bytes = Encoding.UTF8.GetBytes("Letter from ZEPHYR HOLDINGS, kept");
-            var attach = await NewAttach(await NewMail("Scanned"), bytes, "scan.txt");
+            var builder = new PdfDocumentBuilder();
+            builder.AddPage(PageSize.A4).AddText("Letter from ZEPHYR HOLDINGS, kept", 12, new PdfPoint(40, 700), builder.AddStandard14Font(Standard14Font.Helvetica));
+            var bytes = builder.Build();
+            var attach = await NewAttach(await NewMail("Scanned"), bytes, "scan.pdf");
             await Upload(attach.Id, bytes);
 
             string text = null;
@@ -245,11 +255,12 @@ namespace Mailroom.Core.Tests
         public async Task MailAccountAndVatNumberAreSavedOnTheAreaAndChecked()
         {
             var areas = new AreaService();
-            await Call<mArea>((ok, msg) => areas.Update(new mArea { EmailServer = "imap.example.org", EmailPort = 993, EmailUserName = "inbox", EmailPassword = ServerEncryptionService.Encrypt("pw") }, ok, msg));
-            await Call<mArea>((ok, msg) => areas.Update(new mArea { VatNumber = "PT500000000" }, ok, msg));
+            var password = ServerEncryptionService.Encrypt("pw");
+            await Call<mArea>((ok, msg) => areas.Update(new mArea { EmailServer = "imap.example.org", EmailPort = 993, EmailUserName = "inbox", EmailPassword = password }, ok, msg));
+            await Call<mArea>((ok, msg) => areas.Update(new mArea { VatNumber = "PT500000000", EmailPassword = ServerEncryptionService.Encrypt("") }, ok, msg));
 
             var area = (await Call<List<mArea>>(areas.GetAll)).Single();
-            Assert.Equal(("imap.example.org", "PT500000000"), (area.EmailServer, area.VatNumber));
+            Assert.Equal(("imap.example.org", "PT500000000", password), (area.EmailServer, area.VatNumber, area.EmailPassword));
             Assert.True(await Call<bool>((ok, msg) => areas.MailConnectionCheck(ok)));
             Assert.False(await Call<bool>((ok, msg) => areas.MailFolderCheck("inbox", "x", "imap.example.org", 993, "", ok)));
         }
