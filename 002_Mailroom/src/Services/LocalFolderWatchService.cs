@@ -246,11 +246,11 @@ namespace Mailroom.Services
             FileInfo fileInfo = new FileInfo(path);
 
             mMailType mailType;
-            long size;
+            long fileSize;
             try
             {
                 mailType = ServiceProvider.GetService<MailTypeService>().GetOneById(configuration.MailTypeId, true);
-                size = fileInfo.Length;
+                fileSize = fileInfo.Length;
             }
             catch (Exception ex)
             {
@@ -274,7 +274,7 @@ namespace Mailroom.Services
             {
                 FileName = fileInfo.Name,
                 MimeType = MimeTypeMap.GetMimeType(fileInfo.Extension),
-                Size = size,
+                Size = fileSize,
                 Path = path,
                 Hash = "folderwatchHash"
             };
