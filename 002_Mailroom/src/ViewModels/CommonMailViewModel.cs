@@ -214,8 +214,8 @@ namespace Mailroom.ViewModels
         private Guid? _currentTag { get; set; }
         public short _currentpage { get; set; }
         /// <summary>
-        /// Writes only when the value changes, so GotoPage setting it to the page the server
-        /// returned does not start another load.
+        /// A page typed in loads that page when it differs from the shown one; GotoPage adopts the
+        /// server's page through _currentpage, without another load.
         /// </summary>
         public short CurrentPage
         {
@@ -312,6 +312,7 @@ namespace Mailroom.ViewModels
             // Preferences hold order and sort as shorts cast to the enums, so stored values must
             // match the enum values.
             _orderMode = (MailOrder)_localPreferences.MailOrder;
+            AdvanceSearchQueryViewModel.Order = _orderMode;
             SortMail((MailSort)_localPreferences.MailSort);
         }
         #endregion
@@ -404,9 +405,8 @@ namespace Mailroom.ViewModels
                                 // otherwise picks the first.
                                 Selected = newSel ?? _allMails.First();
                             }
-                            // Adopts the server's page (for example after -1), and the setter's
-                            // equality check prevents a second load.
-                            CurrentPage = mailList.actualpage;
+                            // Adopts the server's page (for example after -1) without another load.
+                            _currentpage = AdvanceSearchQueryViewModel.Page = mailList.actualpage;
                             SearchResultsCountText = mailList.numberofmails == 0 ? Resources.msg_searchresultsNoCount : string.Format("{0} {1}.", mailList.numberofmails, Resources.msg_searchresultsCount);
                             OnPropertyChanged("Selected");
                             OnPropertyChanged("Mails");

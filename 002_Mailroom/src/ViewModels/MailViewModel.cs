@@ -134,6 +134,8 @@ namespace Mailroom.ViewModels
         public List<Mailroom.ViewModels.Detail.MailTypeViewModel> listMailTypes { get; set; }
         public List<Mailroom.ViewModels.Detail.DepartmentViewModel> listDepartments { get; set; }
         public List<Mailroom.ViewModels.Detail.OrganizationViewModel> listOrganizations { get; set; }
+        private List<DepartmentViewModel> _allDepartments = new List<DepartmentViewModel>();
+        private List<OrganizationViewModel> _allOrganizations = new List<OrganizationViewModel>();
         public List<string> listYears { get; set; }
         public List<string> listMonths { get; set; }
         public string SelectedYear { get; set; }
@@ -421,6 +423,7 @@ namespace Mailroom.ViewModels
 
             // Each list is filled in a callback after the category page has bound it, so it is then
             // handed on as a new list on the UI thread: a binding reads only another list again.
+            // Departments and organizations are kept whole and shown through the category search.
             listOrganizations = new List<OrganizationViewModel>();
             _organizationService.GetAll((data) =>
             {
@@ -428,9 +431,9 @@ namespace Mailroom.ViewModels
                 // keep the order the service returns.
                 foreach (var organization in data.OrderBy(q => q.Designation))
                 {
-                    listOrganizations.Add(new OrganizationViewModel(organization, _organizationService, null, null));
+                    _allOrganizations.Add(new OrganizationViewModel(organization, _organizationService, null, null));
                 }
-                ForceMainThreadAction(() => { listOrganizations = listOrganizations.ToList(); OnPropertyChanged(nameof(listOrganizations)); });
+                ForceMainThreadAction(FilterMenuItems);
             }, ShowMessages);
 
             listDepartments = new List<DepartmentViewModel>();
@@ -438,9 +441,9 @@ namespace Mailroom.ViewModels
             {
                 foreach (var dep in data.OrderBy(q => q.Designation))
                 {
-                    listDepartments.Add(new DepartmentViewModel(dep, _departmentService, null, null));
+                    _allDepartments.Add(new DepartmentViewModel(dep, _departmentService, null, null));
                 }
-                ForceMainThreadAction(() => { listDepartments = listDepartments.ToList(); OnPropertyChanged(nameof(listDepartments)); });
+                ForceMainThreadAction(FilterMenuItems);
             }, ShowMessages);
 
             listMailTypes = new List<Mailroom.ViewModels.Detail.MailTypeViewModel>();
@@ -614,9 +617,9 @@ namespace Mailroom.ViewModels
                         client.Delete(_selectedMail.Id, (sucess) =>
                         {
 
-                            // The list is refreshed by replaying the last navigation choice; after
-                            // a filter, archive or journal selection no case matches and the list
-                            // is not reloaded after the delete.
+                            // The list is refreshed by replaying the last navigation choice (a
+                            // filter does not change it); a folder's id stays the query's
+                            // ArchiveId until the next Reset.
                             switch (_lastSelectedtype)
                             {
                                 case SelectedType.Main:
@@ -629,6 +632,10 @@ namespace Mailroom.ViewModels
 
                                 case SelectedType.Org:
                                     HandleSelected(_selectedOrg, _lastSelectedtype);
+                                    break;
+
+                                case SelectedType.Archive:
+                                    HandleSelected(AdvanceSearchQueryViewModel.ArchiveId, _lastSelectedtype);
                                     break;
                             }
                         }, (messages) =>
@@ -643,10 +650,17 @@ namespace Mailroom.ViewModels
             }
         }
 
+        /// <summary>
+        /// Shows the departments and organizations whose designation holds the category search
+        /// text, ignoring case; an empty text shows them all.
+        /// </summary>
         private void FilterMenuItems()
         {
-            OnPropertyChanged(nameof(NavigationItemsDep));
-            OnPropertyChanged(nameof(NavigationItemsOrg));
+            Func<string, bool> matches = designation => string.IsNullOrEmpty(categorySearch) || (designation ?? string.Empty).Contains(categorySearch, StringComparison.OrdinalIgnoreCase);
+            listDepartments = _allDepartments.Where(q => matches(q.Designation)).ToList();
+            listOrganizations = _allOrganizations.Where(q => matches(q.Designation)).ToList();
+            OnPropertyChanged(nameof(listDepartments));
+            OnPropertyChanged(nameof(listOrganizations));
         }
 
         SelectedType _lastSelectedtype = SelectedType.Main;
@@ -743,6 +757,8 @@ namespace Mailroom.ViewModels
                     break;
 
                 case SelectedType.Archive:
+                    // A folder choice clears the other choices, as a department or organization does.
+                    resetSelected();
                     AdvanceSearchQueryViewModel.ArchiveId = item;
                     AdvanceSearchQueryViewModel.Page = 0;
                     IsSearching = true;

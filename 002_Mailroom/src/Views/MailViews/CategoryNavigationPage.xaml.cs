@@ -3,6 +3,7 @@ using Mailroom.ViewModels.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Mailroom.Views.MailViews
@@ -19,11 +20,12 @@ namespace Mailroom.Views.MailViews
         }
 
         /// <summary>
-        /// Choosing an archive folder shows the mails filed in it.
+        /// A click on an archive folder shows the mails filed in it, also when it is the folder
+        /// already selected in its tree.
         /// </summary>
-        private void ArchiveFolder_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void ArchiveFolder_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (e.NewValue is ArchiveTreeStructureViewModel folder)
+            if (((FrameworkElement)sender).DataContext is ArchiveTreeStructureViewModel folder)
                 ((MailViewModel)DataContext).HandleSelected(folder.Id, MailViewModel.SelectedType.Archive);
         }
 
