@@ -27,8 +27,8 @@ namespace Mailroom.ViewModels
 
         private JournalViewModel _selected;
         /// <summary>
-        /// With unsaved edits, the save choice only copies the edits into BaseEntity and keeps the
-        /// current selection; it does not call the server.
+        /// With unsaved edits, the save choice copies the edits into BaseEntity and saves them,
+        /// keeping the current selection.
         /// </summary>
         public JournalViewModel Selected
         {
@@ -38,7 +38,7 @@ namespace Mailroom.ViewModels
                 {
                     _selected.IsDirty = false;
                     ShowDirtyWarningAlert(this,
-                        () => { _selected.BaseEntity = _selected.ToBaseEntity(); },
+                        () => { _selected.BaseEntity = _selected.ToBaseEntity(); ExecuteSaveJournal(_selected.ToBaseEntity()); },
                         () => { _selected.RevertData(); Set(ref _selected, value); });
                 }
                 else { Set(ref _selected, value); OnPropertyChanged("Selected"); }

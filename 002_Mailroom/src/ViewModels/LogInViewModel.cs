@@ -113,6 +113,15 @@ namespace Mailroom.ViewModels
             Core.Models.Runtime.RuntimePreferences.UserName = EmailLogin;
             Core.Models.Runtime.RuntimePreferences.Password = ServerEncryptionService.Encrypt(passwordBox.Password);
 
+            // A connection saved without Test has no area yet: it is looked up first, as Test does.
+            if (Selected.AreaId == Guid.Empty)
+            {
+                try { await new AreaService().ExistsArea(Selected.Uri, Selected.Designation, id => Selected.AreaId = id); }
+                catch (Exception) { }
+                RuntimePreferences.AreaId = Selected.AreaId;
+                LocalDatabaseService.Update(Selected);
+            }
+
             LoginResultType loginResult = await _identityService.LoginAsync();
 
             StatusMessage = GetStatusMessage(loginResult);
@@ -126,13 +135,8 @@ namespace Mailroom.ViewModels
                 LocalDatabaseService.Add<LocalPreferences>(preferences);
             }
 
-            // Turning remember off does not clear a username saved earlier; the flag and name stay
-            // as they were.
-            if (IsRememberPassword)
-            {
-                preferences.RememberUsername = true;
-                preferences.Username = RuntimePreferences.UserName;
-            }
+            preferences.RememberUsername = IsRememberPassword;
+            preferences.Username = IsRememberPassword ? RuntimePreferences.UserName : null;
 
             // Runs only when Selected is set, because the method returns early otherwise.
             preferences.LastUsedConnection = _selected.Id;

@@ -39,9 +39,10 @@ namespace Mailroom.ViewModels
                     ShowDirtyWarningAlert(this,
                         () =>
                         {
-                            // Keeps the edits as the item's new baseline. The selection does not
-                            // change on this path, so the old item stays selected.
+                            // Keeps the edits as the item's new baseline and saves them. The
+                            // selection does not change on this path, so the old item stays selected.
                             _selected.BaseEntity = _selected.ToBaseEntity();
+                            ExecuteSaveMailType(_selected.ToBaseEntity());
                         },
                         () =>
                         {

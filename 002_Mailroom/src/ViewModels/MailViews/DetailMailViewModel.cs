@@ -512,6 +512,8 @@ namespace Mailroom.ViewModels.MailViews
                             var bbb = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
                             if (bbb != null)
                                 bbb.Status = 1;
+                            // The editor reads the image back only now that its bytes are all up.
+                            ForceMainThreadAction(LoadAttaches);
                         }, ShowMessages));
 
                     }, ShowMessages);

@@ -1,12 +1,13 @@
 using Mailroom.Core.Helpers;
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace Mailroom.Core.Services.Data
 {
     public class AreaService : WebClient<Models.Data.Area.mArea, LocalModels.Area.LocalArea>
     {
-        public async void ExistsArea(string url, string area, Action<Guid> resultCallback)
+        public async Task ExistsArea(string url, string area, Action<Guid> resultCallback)
         {
             HttpClient client = new HttpClient()
             {
