@@ -149,7 +149,7 @@ namespace Mailroom.ViewModels
         /// Checks only that the address is absolute; Guid.Empty from the service means the area was
         /// not found.
         /// </summary>
-        private void ServerHandshake()
+        private async void ServerHandshake()
         {
             if (!Uri.IsWellFormedUriString(LocalUrl, UriKind.Absolute))
             {
@@ -159,7 +159,7 @@ namespace Mailroom.ViewModels
 
             StatusMessage = Resources.msg_NewConnectionAttemptingHandshake;
 
-            _areaService.ExistsArea(LocalUrl, Designation, (result) => 
+            await _areaService.ExistsArea(LocalUrl, Designation, (result) => 
             {
                 _areaId = result;
                 StatusMessage = (result != Guid.Empty) ? Resources.msg_NewConnectionHandshakeSuccessful : Resources.msg_NewConnectionAreaDoesNotExist;
