@@ -1,7 +1,7 @@
 // Stand-in for ToastNotifications, which NuGet doesn't serve here: only what the program's
 // WindowsNotificationService calls. A message shows as a small toast window in the chosen corner
 // of the parent window and closes when its lifetime ends; past the maximum count the oldest one
-// closes first.
+// closes first, and disposing the notifier closes the rest.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -96,7 +96,7 @@ namespace ToastNotifications.Lifetime
 
 namespace ToastNotifications
 {
-    public class Notifier
+    public class Notifier : IDisposable
     {
         private readonly NotifierConfiguration configuration = new NotifierConfiguration();
         private readonly List<Window> open = new List<Window>();
@@ -128,6 +128,17 @@ namespace ToastNotifications
                 open.Add(toast);
                 toast.Show();
                 timer.Start();
+            });
+        }
+
+        /// <summary>
+        /// Closes the toasts still shown.
+        /// </summary>
+        public void Dispose()
+        {
+            configuration.Dispatcher.Invoke(() =>
+            {
+                foreach (var toast in open.ToArray()) toast.Close();
             });
         }
     }

@@ -11,7 +11,8 @@ namespace Mailroom.Services
 {
     /// <summary>
     /// Wraps a TWAIN device manager that is opened in the constructor. ScanDocument closes the
-    /// device and the manager when it finishes, and Dispose closes whatever is still open.
+    /// device and the manager when it finishes, each call opens the manager again when it is
+    /// closed, and Dispose closes whatever is still open.
     /// </summary>
     public class ScanService: IDisposable
     {
@@ -56,10 +57,20 @@ namespace Mailroom.Services
             return file;
         }
 
+        /// <summary>
+        /// A scan closes the manager when it ends, so a later call on this service opens it again.
+        /// </summary>
+        private void OpenDeviceManager()
+        {
+            if (this.deviceManager.State == DeviceManagerState.NotOpened)
+                this.deviceManager.Open();
+        }
+
         public async void GetDataSources(Action<List<ScanDevice>> success, Action<List<ApiErrorMessage>> messages)
         {
             try
             {
+                OpenDeviceManager();
                 List<ScanDevice> dataSources = new List<ScanDevice>();
 
                 foreach (Vintasoft.WpfTwain.Device ds in this.deviceManager.Devices)
@@ -79,6 +90,7 @@ namespace Mailroom.Services
         {
             try
             {
+                OpenDeviceManager();
                 Vintasoft.WpfTwain.Device ds = this.deviceManager.Devices.Find(DSName);
                 success(ds.SupportedResolutions.Select(r => new ScanDPI { DPI = (short)r, Text = $"{r} DPI" }).ToList());
             }
@@ -92,6 +104,7 @@ namespace Mailroom.Services
         {
             try
             {
+                OpenDeviceManager();
                 Vintasoft.WpfTwain.Device ds = this.deviceManager.Devices.Find(DSName);
                 success(ds.SupportedPixelTypes.Select(p => new ScanColorType { Code = p, Text = p.ToString() }).ToList());
             }
@@ -105,6 +118,8 @@ namespace Mailroom.Services
         {
             try
             {
+                OpenDeviceManager();
+
                 // A device left open by an earlier call is closed before the next one is selected.
                 if ((this.device != null) && (this.device.State == DeviceState.Opened))
                 {

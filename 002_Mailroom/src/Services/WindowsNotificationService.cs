@@ -19,13 +19,17 @@ namespace Mailroom.Services
     /// </summary>
     public static class WindowsNotificationService
     {
+        private static Notifier notifier;
+
         /// <summary>
-        /// A new Notifier is built for every message. Its setup runs on the UI dispatcher because
-        /// it reads the application's window list.
+        /// One Notifier serves every message until the window it is anchored to closes (the login
+        /// window, once signed in); it is then disposed and the next message builds a new one. Its
+        /// setup runs on the UI dispatcher because it reads the application's window list.
         /// </summary>
         private static Notifier GetNotifier()
         {
-            return new Notifier(cfg =>
+            if (notifier != null) return notifier;
+            return notifier = new Notifier(cfg =>
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -36,6 +40,7 @@ namespace Mailroom.Services
                        .SingleOrDefault(x => x.DataContext is ShellViewModel);
                     if (rootWindow == null)
                         rootWindow = System.Windows.Application.Current.Windows[0];
+                    rootWindow.Closed += (s, e) => { notifier?.Dispose(); notifier = null; };
                     cfg.PositionProvider = new WindowPositionProvider(
                         parentWindow: rootWindow,
                         corner: Corner.BottomRight,

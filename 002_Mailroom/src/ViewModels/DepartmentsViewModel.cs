@@ -219,9 +219,9 @@ namespace Mailroom.ViewModels
                         }
                         else
                         {
-                            // First throws if no reloaded department has that designation, for
-                            // example after it was renamed or deleted elsewhere.
-                            Selected = Departments.First(q => q.Designation == Selected.Designation);
+                            // When no reloaded department has that designation, for example after
+                            // it was renamed or deleted elsewhere, the first one is selected.
+                            Selected = Departments.FirstOrDefault(q => q.Designation == Selected.Designation) ?? Departments.First();
                         }
 
                     }

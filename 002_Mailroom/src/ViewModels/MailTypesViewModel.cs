@@ -86,7 +86,7 @@ namespace Mailroom.ViewModels
             }
         }
 
-        private IEnumerable<MailTypeViewModel> _mailTypesFull;
+        private IEnumerable<MailTypeViewModel> _mailTypesFull = new List<MailTypeViewModel>();
 
         private ObservableCollection<MailTypeViewModel> _mailTypes;
 

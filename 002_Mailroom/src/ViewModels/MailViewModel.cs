@@ -806,9 +806,8 @@ namespace Mailroom.ViewModels
             mailViewModel.GotoPage(AdvanceSearchQueryViewModel.ToContabQuery(), () =>
             {
                 // Only the latest keystroke's search may clear the busy flag; an older search
-                // finishing after a newer one started leaves IsSearching true until the newest
-                // completes.
-                IsSearching = (currentSearchId != simpleSearchId);
+                // finishing leaves IsSearching as it is.
+                if (currentSearchId == simpleSearchId) IsSearching = false;
             });
         }
 

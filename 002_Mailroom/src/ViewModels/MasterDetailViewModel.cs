@@ -28,8 +28,8 @@ namespace Mailroom.ViewModels
         }
 
         /// <summary>
-        /// async void, so exceptions are not seen by the caller. First throws when the service
-        /// returns no items.
+        /// async void, so exceptions are not seen by the caller. With no items nothing is
+        /// selected.
         /// </summary>
         public async void OnNavigatedTo(object parameter)
         {
@@ -43,7 +43,7 @@ namespace Mailroom.ViewModels
                 SampleItems.Add(item);
             }
 
-            Selected = SampleItems.First();
+            Selected = SampleItems.FirstOrDefault();
         }
 
         public void OnNavigatedFrom()

@@ -252,7 +252,8 @@ namespace Mailroom.ViewModels
                 {
                     DPI = _selectedDPI.DPI;
                 }
-                PixelType colorType = 0;
+                // Until a colour mode is selected, the saved one is kept.
+                PixelType colorType = _ScanColorType;
                 if (_selectedColorType != null)
                 {
                     colorType = _selectedColorType.Code;

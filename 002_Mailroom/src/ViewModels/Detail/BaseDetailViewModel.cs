@@ -197,7 +197,8 @@ namespace Mailroom.ViewModels.Detail
 
         /// <summary>
         /// Always validates, even when nothing changed. With tab tracking on, it saves and closes
-        /// only from the first tab; on other tabs it does nothing.
+        /// only from the first tab; on other tabs it does nothing. A save callback that throws
+        /// leaves the dialog open.
         /// </summary>
         public void ExecuteSaveDialog()
         {
@@ -206,7 +207,7 @@ namespace Mailroom.ViewModels.Detail
                 Validate();
                 if (!HasSelectedTabIndex || SelectedTabIndex == 0)
                 {
-                    ExecuteSave();
+                    SaveCallbackWithEntity(ToBaseEntity());
                     // DialogResult is set before Close so the opener can read it. Dialog must be
                     // assigned before this runs.
                     DialogResult = true;

@@ -6,6 +6,7 @@ using Mailroom.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Mailroom.Core.Services.Data;
 using System.Windows;
 using Mailroom.Services;
@@ -170,15 +171,15 @@ namespace Mailroom.ViewModels.Detail
                         else
                         {
                             var tagname = property.GetValue(this).ToString();
-                            // Only a tag-in-use answer that arrives before the check below counts.
-                            // A result that comes later is added to a list that is no longer read.
-                            new TagService().IsTagInUse(tagname, (bool result) =>
+                            // The tag-in-use answer is waited for off the UI thread, so it is in
+                            // the list before the check below.
+                            Task.Run(() => new TagService().IsTagInUse(tagname, (bool result) =>
                             {
                                 if (result == true)
                                 {
                                     retval.Add($"Tag [ { tagname } ] { Language.Resources.msg_XAlreadyInUse };");
                                 }
-                            });
+                            })).Wait();
                         }
                     }
                 }

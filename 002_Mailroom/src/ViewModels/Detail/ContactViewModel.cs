@@ -35,11 +35,12 @@ namespace Mailroom.ViewModels.Detail
 
         /// <summary>
         /// The base constructor has already mapped u; mapping again here fills the fields this
-        /// subclass adds after its own construction.
+        /// subclass adds after its own construction, and the unchanged contact is not dirty.
         /// </summary>
         public ContactViewModel(mContact u, Action<mContact> saveCallback, Action<mContact> editCallback, Action<mContact> deleteCallback) : base(u, saveCallback, editCallback, deleteCallback)
         {
             NMapperConfig.Mapper.Map(u, this);
+            IsDirty = false;
             // Callbacks
             _saveCallback = saveCallback;
             _editCallback = editCallback;

@@ -52,6 +52,7 @@ namespace Mailroom.ViewModels.MailViews
             }
             set
             {
+                var wasDone = _importingToServerRate >= 100;
                 _importingToServerRate = value;
                 OnPropertyChanged("ImportingToServerRate");
                 OnPropertyChanged("IsReadyToUpload");
@@ -59,8 +60,8 @@ namespace Mailroom.ViewModels.MailViews
                 OnPropertyChanged("ProgressText");
 
                 // Reaching 100 is what ends the import: the dialog closes and the summary message
-                // is shown.
-                if (value >= 100)
+                // is shown, once.
+                if (value >= 100 && !wasDone)
                 {
                     CloseDialog();
 

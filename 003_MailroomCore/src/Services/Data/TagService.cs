@@ -13,13 +13,13 @@ namespace Mailroom.Core.Services.Data
     public class TagService : WebClient<mTag, LocalTag>
     {
         /// <summary>
-        /// The status code is not checked, so an error response is passed straight to Extract as if
-        /// it held a bool; tagname is not URL encoded.
+        /// An error response fails the returned task instead of reaching the callback.
         /// </summary>
-        public async void IsTagInUse(String tagname, Action<bool> callback)
+        public async Task IsTagInUse(String tagname, Action<bool> callback)
         {
-            var response = await GetClient().GetAsync("/api/" + _controllerName + "/IsTagInUse?tag=" + tagname);
+            var response = await GetClient().GetAsync("/api/" + _controllerName + "/IsTagInUse?tag=" + Uri.EscapeDataString(tagname));
 
+            response.EnsureSuccessStatusCode();
             response.Extract<bool>(result =>
             {
                 callback.Invoke(result);
