@@ -22,12 +22,21 @@ namespace Mailroom.Core.Tests
         public WebApplication App { get; }
         public mArea Area { get; }
 
+        /// <summary>
+        /// An address nothing listens on, and a server that answers every route with 404.
+        /// </summary>
+        public const string NoServer = "http://127.0.0.1:9";
+        public static string NotFoundServer { get; private set; }
+        private readonly WebApplication notFoundApp = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+
         public ServerFixture()
         {
             App = MailroomServer.Server.Build(new[] { "--urls", "http://127.0.0.1:0" });
             App.StartAsync().Wait();
             RuntimePreferences.BaseUri = App.Urls.First();
             LocalDatabaseService.DatabasePath = Path.Combine(Path.GetTempPath(), $"mailroom-test-{Guid.NewGuid()}.db");
+            notFoundApp.StartAsync().Wait();
+            NotFoundServer = notFoundApp.Urls.First();
             Area = Call<mArea>((ok, msg) => new AreaService().Save(new mArea { Designation = "Main office" }, ok, msg)).Result;
         }
 
@@ -46,8 +55,26 @@ namespace Mailroom.Core.Tests
             return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
+        /// <summary>
+        /// Call, with the client pointed at another address for this call only.
+        /// </summary>
+        public static async Task<T> CallAt<T>(string baseUri, Action<Action<T>, Action<List<ApiErrorMessage>>> call)
+        {
+            var saved = RuntimePreferences.BaseUri;
+            RuntimePreferences.BaseUri = baseUri;
+            try
+            {
+                return await Call(call);
+            }
+            finally
+            {
+                RuntimePreferences.BaseUri = saved;
+            }
+        }
+
         public void Dispose()
         {
+            notFoundApp.StopAsync().Wait();
             App.StopAsync().Wait();
         }
     }

@@ -1,3 +1,4 @@
+using Mailroom.Core.LocalModels;
 using Mailroom.Core.Models.Data.Area;
 using Mailroom.Core.Models.Data.Attach;
 using Mailroom.Core.Models.Data.Contact;
@@ -17,6 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using UglyToad.PdfPig.Core;
@@ -67,6 +69,19 @@ namespace Mailroom.Core.Tests
             Assert.Null(service.GetOneById(journal.Id));
 
             var second = await Call<mJournal>((ok, msg) => service.Save(new mJournal { Designation = "Sales" }, ok, msg));
+
+            // Set to work from the local cache, GetAll reads its rows instead of the server.
+            var cached = new LocalTag { Id = Guid.NewGuid(), Name = "only cached" };
+            LocalDatabaseService.InsertOrReplace(cached, true);
+            RuntimePreferences.ServerSide = false;
+            try
+            {
+                Assert.Contains(await Call<List<mTag>>(new TagService().GetAll), t => t.Id == cached.Id);
+            }
+            finally
+            {
+                RuntimePreferences.ServerSide = true;
+            }
             Assert.True(await Call<bool>((ok, msg) => service.Delete(second.Id, ok, msg)));
             Assert.DoesNotContain(await Call<List<mJournal>>(service.GetAll), j => j.Id == second.Id);
         }
@@ -78,6 +93,12 @@ namespace Mailroom.Core.Tests
             var error = await Assert.ThrowsAsync<Exception>(() => Call<mJournal>((ok, msg) => new JournalService().Update(new mJournal { Id = Guid.NewGuid() }, ok, () => failed = true, msg)));
             Assert.Equal("Not found", error.Message);
             Assert.True(failed);
+
+            failed = false;
+            await Assert.ThrowsAsync<Exception>(() => CallAt<mJournal>(NoServer, (ok, msg) => new JournalService().Update(new mJournal(), ok, () => failed = true, msg)));
+            Assert.True(failed);
+            await Assert.ThrowsAsync<Exception>(() => CallAt<bool>(NoServer, (ok, msg) => new JournalService().Delete(Guid.NewGuid(), ok, msg)));
+            await Assert.ThrowsAsync<Exception>(() => CallAt<bool>(NoServer, (ok, msg) => new JournalService().Delete(new mJournal(), ok, msg)));
         }
 
         [Fact]
@@ -117,7 +138,10 @@ namespace Mailroom.Core.Tests
             await NewMail("search d, no type");
 
             var query = new mSearchQuery { Query = "search", MailTypeId = type.Id, Sort = MailSort.Subject, Order = MailOrder.Descending, Page = 1, Amount = 2 };
-            var page = await Call<mMailPaginatedPayload>((ok, msg) => mailService.GetMails(query, ok, msg, () => { }));
+            var finishedAfterResults = new TaskCompletionSource<bool>();
+            mMailPaginatedPayload page = null;
+            mailService.GetMails(query, p => page = p, msg => { }, () => finishedAfterResults.SetResult(page != null));
+            Assert.True(await finishedAfterResults.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.Equal((3, 2, 1), (page.numberofmails, (int)page.numberofpages, (int)page.actualpage));
             Assert.Equal("search a", Assert.Single(page.mails).Subject);
             Assert.Contains(page.mails[0].SearchHits, h => h.Type == SearchHitType.Subject);
@@ -149,6 +173,8 @@ namespace Mailroom.Core.Tests
 
             var stream = await Call<Stream>((ok, msg) => attachService.GetAttach(attach.Id, p => { }, ok, msg));
             Assert.Equal(bytes, ((MemoryStream)stream).ToArray());
+            await Assert.ThrowsAsync<Exception>(() => CallAt<Stream>(NoServer, (ok, msg) => attachService.GetAttach(attach.Id, p => { }, ok, msg)));
+            await Assert.ThrowsAsync<Exception>(() => CallAt<Stream>(NotFoundServer, (ok, msg) => attachService.GetAttach(attach.Id, p => { }, ok, msg)));
             Assert.Equal(1, (await Call<List<mAttach>>((ok, msg) => mailService.GetAttachesByMail(attach.MailId, ok, msg))).Single().Status);
         }
 
@@ -206,6 +232,9 @@ namespace Mailroom.Core.Tests
 
             await Call<bool>((ok, msg) => service.DeleteAvatar(entity, () => ok(true), msg));
             Assert.Null(await Call<Stream>((ok, msg) => service.GetAvatar(entity, ok, msg)));
+
+            await Assert.ThrowsAsync<Exception>(() => CallAt<bool>(NoServer, (ok, msg) => service.PostAvatar(entity, new MemoryStream(new byte[] { 1 }), () => ok(true), msg)));
+            await Assert.ThrowsAsync<Exception>(() => CallAt<bool>(NoServer, (ok, msg) => service.PostUserAvatar(new MemoryStream(new byte[] { 1 }), () => ok(true), msg)));
         }
 
         [Fact]
@@ -272,6 +301,7 @@ namespace Mailroom.Core.Tests
             var url = Mailroom.Core.Models.Runtime.RuntimePreferences.BaseUri;
             Assert.NotEqual(Guid.Empty, await Call<Guid>((ok, msg) => service.ExistsArea(url, "main office", ok)));
             Assert.Equal(Guid.Empty, await Call<Guid>((ok, msg) => service.ExistsArea(url, "elsewhere", ok)));
+            Assert.Equal(Guid.Empty, await Call<Guid>((ok, msg) => service.ExistsArea(NotFoundServer, "main office", ok)));
         }
 
         [Fact]
@@ -307,6 +337,7 @@ namespace Mailroom.Core.Tests
 
             Assert.True(await Call<bool>((ok, msg) => tags.IsTagInUse("harbour authority", ok)));
             Assert.False(await Call<bool>((ok, msg) => tags.IsTagInUse("Harbour journal", ok)));
+            await Assert.ThrowsAsync<HttpRequestException>(() => CallAt<bool>(NotFoundServer, (ok, msg) => tags.IsTagInUse("harbour authority", ok).GetAwaiter().GetResult()));
             var alike = await Call<List<mTag>>((ok, msg) => tags.GetTagsAlikeAsync("harbour", mMailTagCollectionType.To, ok, msg));
             Assert.Equal("Harbour authority", Assert.Single(alike).Name);
             Assert.Equal(2, (await Call<List<mTag>>((ok, msg) => tags.GetTagsAlikeAsync("harbour", ok, msg))).Count);

@@ -19,7 +19,10 @@ namespace Mailroom.Core.Models.Runtime
         /// Read live from the machine and not settable, unlike the other members.
         /// </summary>
         public static string ComputerName { get { return Environment.MachineName; } }
-        public static bool ServerSide { get; set; }
+        /// <summary>
+        /// True (the default) reads lists from the server, false from the local cache.
+        /// </summary>
+        public static bool ServerSide { get; set; } = true;
         public static bool MailView { get; set; }
         public static string TempFilesPath { get; set; }
         public static string Language { get; set; }

@@ -100,69 +100,83 @@ namespace Mailroom.Core.Helpers
         {
             // Delete callbacks: success is only ever given true, and failures reach the caller
             // only through messages.
-            string uri = $"/api/{_controllerName}/Delete";
-            var response = await GetClient().PostAsJsonAsync<T>(uri, objT);
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                response.Extract<ApiResult<T>>(result =>
+                string uri = $"/api/{_controllerName}/Delete";
+                var response = await GetClient().PostAsJsonAsync<T>(uri, objT);
+
+                if (response.IsSuccessStatusCode)
                 {
-                    if (result.apiResultStatus == ApiResultSatus.Success)
+                    response.Extract<ApiResult<T>>(result =>
                     {
-                        success.Invoke(true);
-                        messages.Invoke(result.apiErrorMessages);
-
-                        // The cache is touched only after the callbacks run, and only when T's
-                        // runtime type lacks notLocalEntity.
-                        if (!isNotLocalEntity(objT))
+                        if (result.apiResultStatus == ApiResultSatus.Success)
                         {
-                            U objU = new U();
-                            // The row to delete is mapped from result.Data, so its key comes from
-                            // the server's reply.
-                            NMapperConfig.CoreMapper.Map<T, U>(result.Data, objU);
-                            Services.LocalDatabaseService.Delete<U>(objU);
+                            success.Invoke(true);
+                            messages.Invoke(result.apiErrorMessages);
+
+                            // The cache is touched only after the callbacks run, and only when T's
+                            // runtime type lacks notLocalEntity.
+                            if (!isNotLocalEntity(objT))
+                            {
+                                U objU = new U();
+                                // The row to delete is mapped from result.Data, so its key comes from
+                                // the server's reply.
+                                NMapperConfig.CoreMapper.Map<T, U>(result.Data, objU);
+                                Services.LocalDatabaseService.Delete<U>(objU);
+                            }
                         }
-                    }
-                    else
-                    {
-                        messages.Invoke(result.apiErrorMessages);
-                    }
-                });
+                        else
+                        {
+                            messages.Invoke(result.apiErrorMessages);
+                        }
+                    });
+                }
+                else
+                {
+                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
+                    // An HTTP failure becomes a single message with code 1 and the reason phrase.
+                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
+                    messages.Invoke(lst);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                // An HTTP failure becomes a single message with code 1 and the reason phrase.
-                lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                messages.Invoke(lst);
+                messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
         }
         public virtual async void Delete(Guid Id, Action<bool> success, Action<List<ApiErrorMessage>> messages)
         {
-            // The id goes in the query string; the body is a literal true so the call is a POST.
-            string uri = $"/api/{_controllerName}/Delete?id={Id}";
-            var response = await GetClient().PostAsJsonAsync<bool>(uri, true);
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                // Unlike the entity overload, this one leaves the local cache untouched.
-                response.Extract<ApiResult<T>>(result =>
+                // The id goes in the query string; the body is a literal true so the call is a POST.
+                string uri = $"/api/{_controllerName}/Delete?id={Id}";
+                var response = await GetClient().PostAsJsonAsync<bool>(uri, true);
+
+                if (response.IsSuccessStatusCode)
                 {
-                    if (result.apiResultStatus == ApiResultSatus.Success)
+                    // Unlike the entity overload, this one leaves the local cache untouched.
+                    response.Extract<ApiResult<T>>(result =>
                     {
-                        success.Invoke(true);
-                        messages.Invoke(result.apiErrorMessages);
-                    }
-                    else
-                    {
-                        messages.Invoke(result.apiErrorMessages);
-                    }
-                });
+                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        {
+                            success.Invoke(true);
+                            messages.Invoke(result.apiErrorMessages);
+                        }
+                        else
+                        {
+                            messages.Invoke(result.apiErrorMessages);
+                        }
+                    });
+                }
+                else {
+                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
+                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
+                    messages.Invoke(lst);
+                }
             }
-            else {
-                List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                messages.Invoke(lst);
+            catch (Exception ex)
+            {
+                messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
         }
         //-------------------------------------------------------------------------------------
@@ -170,41 +184,49 @@ namespace Mailroom.Core.Helpers
         //-------------------------------------------------------------------------------------
         public async void Update(T objT, Action<T> success, Action failed, Action<List<ApiErrorMessage>> messages)
         {
-            string uri = $"/api/{_controllerName}/Update";
-            var response = await GetClient().PostAsJsonAsync<T>(uri, objT);
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                response.Extract<ApiResult<T>>(result =>
-                {
-                    if (result.apiResultStatus == ApiResultSatus.Success)
-                    {
-                        // Callbacks run before the cache write, so they see the server copy first.
-                        success.Invoke(result.Data);
-                        messages.Invoke(result.apiErrorMessages);
+                string uri = $"/api/{_controllerName}/Update";
+                var response = await GetClient().PostAsJsonAsync<T>(uri, objT);
 
-                        if (!isNotLocalEntity(objT))
-                        {
-                            U objU = new U();
-                            NMapperConfig.CoreMapper.Map<T, U>(result.Data, objU);
-                            // InsertOrReplace creates the cache row if it is missing and
-                            // overwrites it otherwise.
-                            Services.LocalDatabaseService.InsertOrReplace<U>(objU);
-                        }
-                    }
-                    else
+                if (response.IsSuccessStatusCode)
+                {
+                    response.Extract<ApiResult<T>>(result =>
                     {
-                        failed.Invoke();
-                        messages.Invoke(result.apiErrorMessages);
-                    }
-                });
+                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        {
+                            // Callbacks run before the cache write, so they see the server copy first.
+                            success.Invoke(result.Data);
+                            messages.Invoke(result.apiErrorMessages);
+
+                            if (!isNotLocalEntity(objT))
+                            {
+                                U objU = new U();
+                                NMapperConfig.CoreMapper.Map<T, U>(result.Data, objU);
+                                // InsertOrReplace creates the cache row if it is missing and
+                                // overwrites it otherwise.
+                                Services.LocalDatabaseService.InsertOrReplace<U>(objU);
+                            }
+                        }
+                        else
+                        {
+                            failed.Invoke();
+                            messages.Invoke(result.apiErrorMessages);
+                        }
+                    });
+                }
+                else
+                {
+                    failed.Invoke();
+                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
+                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
+                    messages.Invoke(lst);
+                }
             }
-            else
+            catch (Exception ex)
             {
                 failed.Invoke();
-                List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                messages.Invoke(lst);
+                messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
         }
 
@@ -219,32 +241,37 @@ namespace Mailroom.Core.Helpers
         //-------------------------------------------------------------------------------------
         public virtual async void GetAll(Action<List<T>> success, Action<List<ApiErrorMessage>> messages)
         {
-            RuntimePreferences.ServerSide = true;
-
             if (RuntimePreferences.ServerSide)
             {
-                var response = await GetClient().GetAsync($"/api/{_controllerName}/GetAll");
+                try
+                {
+                    var response = await GetClient().GetAsync($"/api/{_controllerName}/GetAll");
 
-                if (response.IsSuccessStatusCode)
-                {
-                    response.Extract<ApiResult<List<T>>>(result =>
+                    if (response.IsSuccessStatusCode)
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        response.Extract<ApiResult<List<T>>>(result =>
                         {
-                            success.Invoke(result.Data);
-                            messages.Invoke(result.apiErrorMessages);
-                        }
-                        else
-                        {
-                            messages.Invoke(result.apiErrorMessages);
-                        }
-                    });
+                            if (result.apiResultStatus == ApiResultSatus.Success)
+                            {
+                                success.Invoke(result.Data);
+                                messages.Invoke(result.apiErrorMessages);
+                            }
+                            else
+                            {
+                                messages.Invoke(result.apiErrorMessages);
+                            }
+                        });
+                    }
+                    else
+                    {
+                        List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
+                        lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
+                        messages.Invoke(lst);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                    messages.Invoke(lst);
+                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
                 }
             }
             else
@@ -343,30 +370,37 @@ namespace Mailroom.Core.Helpers
         public async void SetTags(Guid entityid, List<mTagsActions> tagsactions, Action<List<mTagsActions>> success,
            Action<List<ApiErrorMessage>> messages)
         {
-            // The entity id goes in the query string and the tag actions in the body; success gets
-            // the server's resulting actions.
-            string uri = $"/api/{_controllerName}/SetTags?entityid={entityid}";
-            var response = await GetClient().PostAsJsonAsync<List<mTagsActions>>(uri, tagsactions);
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                response.Extract<ApiResult<List<mTagsActions>>>(result =>
+                // The entity id goes in the query string and the tag actions in the body; success gets
+                // the server's resulting actions.
+                string uri = $"/api/{_controllerName}/SetTags?entityid={entityid}";
+                var response = await GetClient().PostAsJsonAsync<List<mTagsActions>>(uri, tagsactions);
+
+                if (response.IsSuccessStatusCode)
                 {
-                    if (result.apiResultStatus == ApiResultSatus.Success)
+                    response.Extract<ApiResult<List<mTagsActions>>>(result =>
                     {
-                        success.Invoke(result.Data);
-                    }
-                    messages.Invoke(result.apiErrorMessages);
-                });
+                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        {
+                            success.Invoke(result.Data);
+                        }
+                        messages.Invoke(result.apiErrorMessages);
+                    });
+                }
+                else
+                {
+
+                    // This ApiResult is built only to pull error messages out of the failed response.
+                    ApiResult<mTag> apiResult = new ApiResult<mTag>(response);
+
+                    messages.Invoke(apiResult.apiErrorMessages);
+
+                }
             }
-            else
+            catch (Exception ex)
             {
-
-                // This ApiResult is built only to pull error messages out of the failed response.
-                ApiResult<mTag> apiResult = new ApiResult<mTag>(response);
-
-                messages.Invoke(apiResult.apiErrorMessages);
-
+                messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
         }
         //-------------------------------------------------------------------------------------
@@ -375,24 +409,31 @@ namespace Mailroom.Core.Helpers
         public async void GetEntityTags(Guid entityid, Action<List<mTag>> success,
             Action<List<ApiErrorMessage>> messages)
         {
-            string uri = $"/api/{_controllerName}/GetEntityTags?entityid={entityid}";
-            var response = await GetClient().GetAsync(uri);
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                response.Extract<ApiResult<List<mTag>>>(result =>
+                string uri = $"/api/{_controllerName}/GetEntityTags?entityid={entityid}";
+                var response = await GetClient().GetAsync(uri);
+
+                if (response.IsSuccessStatusCode)
                 {
-                    if (result.apiResultStatus == ApiResultSatus.Success)
+                    response.Extract<ApiResult<List<mTag>>>(result =>
                     {
-                        success.Invoke(result.Data);
-                    }
+                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        {
+                            success.Invoke(result.Data);
+                        }
 
-                    messages.Invoke(result.apiErrorMessages);
-                });
+                        messages.Invoke(result.apiErrorMessages);
+                    });
+                }
+                else
+                {
+                    messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
+                messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
         }
         /// <summary>

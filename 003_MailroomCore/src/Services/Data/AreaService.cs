@@ -27,6 +27,10 @@ namespace Mailroom.Core.Services.Data
                     resultCallback(Guid.Empty);
                 }
             }
+            else
+            {
+                resultCallback(Guid.Empty);
+            }
         }
 
         public async void MailConnectionCheck(Action<bool> resultCallback)
@@ -43,6 +47,10 @@ namespace Mailroom.Core.Services.Data
                 {
                     resultCallback(false);
                 }
+            }
+            else
+            {
+                resultCallback(false);
             }
         }
 
@@ -67,6 +75,10 @@ namespace Mailroom.Core.Services.Data
                     resultCallback(false);
                 }
             }
+            else
+            {
+                resultCallback(false);
+            }
         }
 
         public async void MailFolderCheck(string emailusername, string emailpassword, string emailserver, int emailport, string emailfolderolder, Action<bool> resultCallback)
@@ -90,6 +102,10 @@ namespace Mailroom.Core.Services.Data
                 {
                     resultCallback(false);
                 }
+            }
+            else
+            {
+                resultCallback(false);
             }
         }
     }

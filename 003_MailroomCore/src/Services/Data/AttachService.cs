@@ -41,10 +41,9 @@ namespace Mailroom.Core.Services.Data
         {
             try
             {
-                // The download runs on a task that is not awaited, so the surrounding catch only
-                // sees exceptions thrown while scheduling it, not those raised inside the
-                // download.
-                Task.Run(async () =>
+                // The download runs on a task that is awaited, so the surrounding catch also sees
+                // the exceptions raised inside the download.
+                await Task.Run(async () =>
                 {
                     // ResponseHeadersRead returns as soon as headers arrive, so the body is
                     // streamed chunk by chunk below instead of being buffered whole before
@@ -100,6 +99,10 @@ namespace Mailroom.Core.Services.Data
                             }
 
                         }
+                        else
+                        {
+                            messages(new ApiResult<mAttach>(response).apiErrorMessages);
+                        }
                     }
                 });
             }
@@ -152,21 +155,25 @@ namespace Mailroom.Core.Services.Data
                     // what ends the polling loop.
                     new Task(() => uploadProgressTracker(attachid, dataStream, progressCallback, ref keepTracking)).Start();
 
-                    var response = await GetClient().PostAsync($"/api/{_controllerName}/PostAttach/{attachid}", content);
-
-                    if (response.IsSuccessStatusCode)
+                    try
                     {
-                        success(true);
-                    }
-                    else
-                    {
-                        messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
-                        success(false);
-                    }
+                        var response = await GetClient().PostAsync($"/api/{_controllerName}/PostAttach/{attachid}", content);
 
-                    // Reached only when PostAsync returns; if it throws, keepTracking stays true
-                    // and the tracker keeps spinning.
-                    keepTracking = false;
+                        if (response.IsSuccessStatusCode)
+                        {
+                            success(true);
+                        }
+                        else
+                        {
+                            messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
+                            success(false);
+                        }
+                    }
+                    finally
+                    {
+                        // Also when PostAsync or a callback throws, so the tracker stops spinning.
+                        keepTracking = false;
+                    }
 
                 });
             }

@@ -53,20 +53,26 @@ namespace Mailroom.Core.Services.Data
 
         public async void PostAvatar(Guid entityId, MemoryStream avatarStream, Action successCallback, Action<List<ApiErrorMessage>> messages)
         {
-            // Rewinds so the full image is sent even if the caller just wrote into the stream.
-            avatarStream.Seek(0, SeekOrigin.Begin);
-            StreamContent content = new StreamContent(avatarStream);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            try
+            {
+                // Rewinds so the full image is sent even if the caller just wrote into the stream.
+                avatarStream.Seek(0, SeekOrigin.Begin);
+                StreamContent content = new StreamContent(avatarStream);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
 
-            // No try/catch here, so network exceptions are lost in this async void method.
-            var response = await GetClient().PostAsync($"/api/{_controllerName}/PostAvatar?id={ entityId }",content);
-            if (response.IsSuccessStatusCode)
-            {
-                successCallback();
+                var response = await GetClient().PostAsync($"/api/{_controllerName}/PostAvatar?id={ entityId }",content);
+                if (response.IsSuccessStatusCode)
+                {
+                    successCallback();
+                }
+                else
+                {
+                    messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
+                messages(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
             
         }
@@ -75,11 +81,15 @@ namespace Mailroom.Core.Services.Data
         {
             try
             {
-                // Deletion is a GET request; a non-success status produces neither callback.
+                // Deletion is a GET request; a non-success status goes to messages.
                 var response = await GetClient().GetAsync($"/api/{_controllerName}/DeleteAvatar/{ entityId }");
                 if (response.IsSuccessStatusCode)
                 {
                     successCallback();
+                }
+                else
+                {
+                    messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
                 }
             }
             catch (Exception ex)
@@ -115,18 +125,25 @@ namespace Mailroom.Core.Services.Data
 
         public async void PostUserAvatar(MemoryStream avatarStream, Action successCallback, Action<List<ApiErrorMessage>> messages)
         {
-            avatarStream.Seek(0, SeekOrigin.Begin);
-            StreamContent content = new StreamContent(avatarStream);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            try
+            {
+                avatarStream.Seek(0, SeekOrigin.Begin);
+                StreamContent content = new StreamContent(avatarStream);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
 
-            var response = await GetClient().PostAsync($"/api/{_controllerName}/PostUserAvatar" , content);
-            if (response.IsSuccessStatusCode)
-            {
-                successCallback();
+                var response = await GetClient().PostAsync($"/api/{_controllerName}/PostUserAvatar" , content);
+                if (response.IsSuccessStatusCode)
+                {
+                    successCallback();
+                }
+                else
+                {
+                    messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
+                messages(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
 
         }
@@ -139,6 +156,10 @@ namespace Mailroom.Core.Services.Data
                 if (response.IsSuccessStatusCode)
                 {
                     successCallback();
+                }
+                else
+                {
+                    messages(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorSeverity = ApiResultErrorSeverity.Critical, errorMessage = response.ReasonPhrase } });
                 }
             }
             catch (Exception ex)

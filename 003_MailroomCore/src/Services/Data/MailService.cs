@@ -155,9 +155,8 @@ namespace Mailroom.Core.Services.Data
         }
         public async void GetEmailsByPlainString(string stringToSearch, Action<List<Guid>> success, Action<List<ApiErrorMessage>> messages)
         {
-            // The search text is appended without URL encoding, so characters such as & or #
-            // change the query the server receives.
-            var response = await GetClient().GetAsync("/api/" + _controllerName + "/GetEmailsByPlainString?stringToSearch=" + stringToSearch);
+            // The search text is URL encoded, so characters such as & or # reach the server as text.
+            var response = await GetClient().GetAsync("/api/" + _controllerName + "/GetEmailsByPlainString?stringToSearch=" + Uri.EscapeDataString(stringToSearch ?? String.Empty));
 
             if (response.IsSuccessStatusCode)
             {
@@ -184,7 +183,7 @@ namespace Mailroom.Core.Services.Data
         {
             // sort and order are written with their enum names, e.g. sort=Date rather than a
             // number.
-            var query = $"/api/{_controllerName}/GetMails?actualpage={actualpage}&nmails={nmails}&sort={sort}&order={order}&tag={tag}&stringToSearch={stringToSearch ?? String.Empty}";
+            var query = $"/api/{_controllerName}/GetMails?actualpage={actualpage}&nmails={nmails}&sort={sort}&order={order}&tag={tag}&stringToSearch={Uri.EscapeDataString(stringToSearch ?? String.Empty)}";
             var response = await GetClient().GetAsync(query);
 
             if (response.IsSuccessStatusCode)
@@ -243,9 +242,9 @@ namespace Mailroom.Core.Services.Data
                 // it again after each await.
                 var taskId = Guid.NewGuid();
                 cancelationTokenId = taskId;
-                // The request runs on the thread pool without being awaited, so exceptions inside
-                // it never reach the catch below.
-                _ = Task.Run(async () =>
+                // The request runs on the thread pool and is awaited, so exceptions inside it reach
+                // the catch below.
+                await Task.Run(async () =>
                 {
                     if (taskId != cancelationTokenId) { return; }
 
@@ -281,14 +280,13 @@ namespace Mailroom.Core.Services.Data
                     }
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                messages(new List<ApiErrorMessage>() { new ApiErrorMessage(ex) });
             }
             finally
             {
-                // Runs as soon as the task has been queued, not when the search ends, so
-                // FinishSearch usually fires before success or messages.
+                // Runs when the search has ended, after success or messages.
                 FinishSearch();
             }
         }

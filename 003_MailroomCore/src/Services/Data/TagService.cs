@@ -17,7 +17,7 @@ namespace Mailroom.Core.Services.Data
         /// </summary>
         public async Task IsTagInUse(String tagname, Action<bool> callback)
         {
-            var response = await GetClient().GetAsync("/api/" + _controllerName + "/IsTagInUse?tag=" + Uri.EscapeDataString(tagname));
+            var response = await GetClient().GetAsync("/api/" + _controllerName + "/IsTagInUse?tag=" + Uri.EscapeDataString(tagname ?? String.Empty));
 
             response.EnsureSuccessStatusCode();
             response.Extract<bool>(result =>
@@ -48,7 +48,7 @@ namespace Mailroom.Core.Services.Data
         /// </summary>
         public async Task GetTagsAlikeAsync(String target, mMailTagCollectionType type, Action<List<mTag>> success, Action<List<ApiErrorMessage>> messages)
         {
-            var response = await GetClient().GetAsync($"/api/{ _controllerName}/GetTagsAlike?target={target}&tagType={(short)type}");
+            var response = await GetClient().GetAsync($"/api/{ _controllerName}/GetTagsAlike?target={Uri.EscapeDataString(target ?? String.Empty)}&tagType={(short)type}");
 
             if (response.IsSuccessStatusCode)
             {
@@ -72,7 +72,7 @@ namespace Mailroom.Core.Services.Data
         /// </summary>
         public async Task GetTagsAlikeAsync(String target, Action<List<mTag>> success, Action<List<ApiErrorMessage>> messages)
         {
-            var response = await GetClient().GetAsync("/api/" + _controllerName + "/GetTagsAlike?target=" + target);
+            var response = await GetClient().GetAsync("/api/" + _controllerName + "/GetTagsAlike?target=" + Uri.EscapeDataString(target ?? String.Empty));
 
             if (response.IsSuccessStatusCode)
             {
