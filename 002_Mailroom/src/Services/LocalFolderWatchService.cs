@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Mailroom.Core.Helpers;
 using Mailroom.Core.LocalModels.Automation;
 using Mailroom.Core.LocalModels.Type;
@@ -233,7 +234,7 @@ namespace Mailroom.Services
         /// callback; the first failure of any step (an error message, or a file or server that
         /// can't be read) reports result(false), once, so the queue goes on.
         /// </summary>
-        private void GenerateMailEntry(AutomationJob configuration, string path, Action<bool> result)
+        private async void GenerateMailEntry(AutomationJob configuration, string path, Action<bool> result)
         {
             var ended = false;
             Action<bool> end = isSuccessful => { if (!ended) { ended = true; result(isSuccessful); } };
@@ -250,6 +251,20 @@ namespace Mailroom.Services
             try
             {
                 mailType = ServiceProvider.GetService<MailTypeService>().GetOneById(configuration.MailTypeId, true);
+
+                // A file still being copied in can't be opened for exclusive use until its writer
+                // closes it, so it is waited for and measured and uploaded whole.
+                for (var copied = false; !copied;)
+                {
+                    try
+                    {
+                        using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) copied = true;
+                    }
+                    catch (IOException) when (File.Exists(path))
+                    {
+                        await Task.Delay(1000);
+                    }
+                }
                 fileSize = fileInfo.Length;
             }
             catch (Exception ex)

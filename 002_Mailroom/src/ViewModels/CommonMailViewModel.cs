@@ -85,7 +85,7 @@ namespace Mailroom.ViewModels
 
         /// <summary>
         /// Toggling this re-evaluates the five sort commands, which are disabled while a search is
-        /// running.
+        /// running: the commands the buttons hold are asked again through the command manager.
         /// </summary>
         public bool IsSearching
         {
@@ -102,6 +102,7 @@ namespace Mailroom.ViewModels
                 Command_SetOrderToUpdateDate.OnCanExecuteChanged();
                 Command_SetOrderToReference.OnCanExecuteChanged();
                 Command_SetOrderToSubject.OnCanExecuteChanged();
+                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }
         }
         public Visibility IsSearchingVisibility
@@ -152,7 +153,7 @@ namespace Mailroom.ViewModels
 
         /// <summary>
         /// A new command is built on every get, so the CanExecuteChanged calls in IsSearching reach
-        /// only the instance the binding holds.
+        /// a fresh instance; the bound one is asked again when IsSearching requeries the commands.
         /// </summary>
         public RelayCommand Command_SetOrderToReferenceDate
         {

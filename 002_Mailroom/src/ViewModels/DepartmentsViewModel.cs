@@ -43,7 +43,10 @@ namespace Mailroom.ViewModels
                         ExecuteSaveDepartment(_selected.ToBaseEntity());
                     }, () => {
                         _selected.RevertData();
-                        Set(ref _selected, value); 
+                        // Reverting maps the designation back, which marks it dirty again; the
+                        // selection then moves through this setter, loading the users.
+                        _selected.IsDirty = false;
+                        Selected = value;
                     });
                 }
                 else
@@ -140,8 +143,10 @@ namespace Mailroom.ViewModels
         {
             try
             {
-                Selected = new DepartmentViewModel(new mDepartment(), _departmentService, ExecuteSaveDepartment, ExecuteDeleteDepartment);
-                Selected.SetStateTo(Core.Helpers.ModelState.New);
+                // State is set before assignment, so the setter loads no users for it.
+                var department = new DepartmentViewModel(new mDepartment(), _departmentService, ExecuteSaveDepartment, ExecuteDeleteDepartment);
+                department.SetStateTo(Core.Helpers.ModelState.New);
+                Selected = department;
 
             }
             catch (Exception e) { ShowException(e); }
@@ -177,9 +182,9 @@ namespace Mailroom.ViewModels
                 YesNoDialog yesNoDialog = new YesNoDialog(Resources.lbl_Department, Resources.msg_DepartmentEliminationConfirmation + " [ " + Selected.Designation + " ] ?", 
                     () => {
                         _departmentService.Delete(d, (data) => {
-                                // Clearing the selection first skips the unsaved-changes prompt
-                                // for a record that is already gone.
-                                Selected = null;
+                                // Clearing the selection first, past its setter, skips the
+                                // unsaved-changes prompt for a record that is already gone.
+                                _selected = null;
                                 LoadDepartments();
                             }, 
                             (messages) => { 

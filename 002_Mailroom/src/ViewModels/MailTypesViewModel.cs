@@ -119,16 +119,12 @@ namespace Mailroom.ViewModels
             ServiceProvider.GetService<JournalService>().GetAll((Action<List<mJournal>>)((List<mJournal> data) =>
             {
                 data.ForEach(q => { this.lstJournal.Add(new JournalViewModel(q)); });
-            }), (Action<List<ApiErrorMessage>>)((List<ApiErrorMessage> data) =>
-            {
-            }));
+            }), (Action<List<ApiErrorMessage>>)ShowMessages);
 
             ServiceProvider.GetService<SaftTDocumentClassificationService>().GetAll((Action<List<mSaftTDocumentClassification>>)((List<mSaftTDocumentClassification> data) =>
             {
                 data.ForEach(q => { this.lstSaftDocumentClassification.Add(new SaftDocumentClassificationViewModel(q)); });
-            }), (Action<List<ApiErrorMessage>>)((List<ApiErrorMessage> data) =>
-            {
-            }));
+            }), (Action<List<ApiErrorMessage>>)ShowMessages);
             
             LoadMailTypes();
         }

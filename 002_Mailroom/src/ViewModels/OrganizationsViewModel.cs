@@ -48,9 +48,12 @@ namespace Mailroom.ViewModels
                         () => {
                             // Si cancela cambios, revierte cambios en el objeto del ViewModel y continua con el cambio de seleccion
                             _selected.RevertData();
-                            // Set is called only after reverting, so the old item is shown with
-                            // its stored data before the new one takes over.
-                            Set(ref _selected, value);
+                            // The selection moves only after reverting, so the old item is shown
+                            // with its stored data before the new one takes over; reverting marks
+                            // it dirty again, so that is cleared, and this setter loads the
+                            // contacts of the new one.
+                            _selected.IsDirty = false;
+                            Selected = value;
                         }
                     );
                 }
@@ -148,12 +151,12 @@ namespace Mailroom.ViewModels
             try
             {
 
-                Selected = new OrganizationViewModel(new mOrganization(), _organizationService,
+                var organization = new OrganizationViewModel(new mOrganization(), _organizationService,
                                                      ExecuteSaveOrganization, ExecuteDeleteOrganization);
                 
-                // State is set after assignment; while Selected was being set, ModelState was not
-                // yet NEW.
-                Selected.SetStateTo(BaseDetailState.NEW);
+                // State is set before assignment, so the setter loads no contacts for it.
+                organization.SetStateTo(BaseDetailState.NEW);
+                Selected = organization;
             }
             catch (Exception e)
             {

@@ -225,6 +225,7 @@ namespace Mailroom.ViewModels
                 EmailFolder = firstArea.EmailFolder;
 
                 // Handle UI component properties bounded to view
+                OnPropertyChanged("VatNumber");
                 OnPropertyChanged("EmailServer");
                 OnPropertyChanged("EmailPort");
                 OnPropertyChanged("EmailUsername");

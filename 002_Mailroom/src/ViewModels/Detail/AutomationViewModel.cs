@@ -143,7 +143,7 @@ namespace Mailroom.ViewModels.Detail
         {
             // This uses the Windows Forms folder picker because WPF has no folder browser of its
             // own. Cancelling leaves FolderPath as it was.
-            var browser = new System.Windows.Forms.FolderBrowserDialog();
+            using var browser = new System.Windows.Forms.FolderBrowserDialog();
             var result = browser.ShowDialog();
 
             if (result == System.Windows.Forms.DialogResult.OK)
@@ -157,17 +157,18 @@ namespace Mailroom.ViewModels.Detail
         {
             try
             {
-                // The list is replaced before the fetch, so bindings briefly see it empty. Load
-                // errors are swallowed, so the callback never runs when loading fails.
-                lstMailType = new List<MailTypeViewModel>();
+                // The list is replaced before the fetch, so bindings briefly see it empty; each
+                // reply fills the list of its own call. Load errors are shown, and the callback
+                // runs only when loading succeeds.
+                var list = lstMailType = new List<MailTypeViewModel>();
                 ServiceProvider.GetService<MailTypeService>().GetAll(
                     data =>
                     {
-                        data.ForEach(o => { lstMailType.Add(new MailTypeViewModel(o)); });
+                        data.ForEach(o => { list.Add(new MailTypeViewModel(o)); });
                         OnPropertyChanged("MailType");
                         OnPropertyChanged("lstMailType");
                         callback();
-                    }, errors => { }
+                    }, ShowMessages
                 );
             }catch(Exception ex)
             {

@@ -194,15 +194,16 @@ namespace Mailroom.ViewModels.Detail
 
         /// <summary>
         /// Each user row gets the shared AvailableUsers list and callbacks that route save, edit
-        /// and unlink back to this department.
+        /// and unlink back to this department; it also joins the search snapshot.
         /// </summary>
         private void AddDepartmentUserToCollection(mUser User)
         {
             try
             {
-                DepartmentUsers.Add(
-                    new UserViewModel(User,
-                    AvailableUsers, (mUser savedUser) => { this.SaveUser(); }, (mUser editedUser) => { this.EditUser(editedUser); }, (mUser disassociateduser) => { this.DisassociateUser(disassociateduser); }));
+                var userViewModel = new UserViewModel(User,
+                    AvailableUsers, (mUser savedUser) => { this.SaveUser(); }, (mUser editedUser) => { this.EditUser(editedUser); }, (mUser disassociateduser) => { this.DisassociateUser(disassociateduser); });
+                DepartmentUsers.Add(userViewModel);
+                UsersToSearch.Add(userViewModel);
             }
             catch (Exception ex)
             {
@@ -349,6 +350,7 @@ namespace Mailroom.ViewModels.Detail
                             {
                                 // The row is removed only after the service confirms the deletion.
                                 DepartmentUsers.Remove(Uservm);
+                                UsersToSearch.Remove(Uservm);
                             },
                             // Fail Response Message
                             messaage => { this.ShowMessages(messaage); });
@@ -381,6 +383,7 @@ namespace Mailroom.ViewModels.Detail
                             (User) =>
                             {
                                 DepartmentUsers.Remove(Uservm);
+                                UsersToSearch.Remove(Uservm);
                             }, messages => { this.ShowMessages(messages); });
                     }
                 }, null).ShowDialog();

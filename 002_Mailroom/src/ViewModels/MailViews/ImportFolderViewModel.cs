@@ -35,7 +35,7 @@ namespace Mailroom.ViewModels.MailViews
         /// 0 while no folder has been scanned, 1 once the tree root exists; only IsReadyToUpload
         /// reads it.
         /// </summary>
-        private short _importFolderState => (short)(Collection.Count == 0 ? 0 : 1);
+        private short _importFolderState => (short)(Collection == null || Collection.Count == 0 ? 0 : 1);
 
         private string _localDirectory;
 
@@ -146,8 +146,11 @@ namespace Mailroom.ViewModels.MailViews
             {
                 _separateByFiles = value;
                 // Each file becoming its own document changes how many previews exist, so the
-                // selection and previews are rebuilt.
-                TriggerGeneratePreview();
+                // selection and previews are rebuilt, once a folder has been chosen.
+                if (_collection != null && _collection.Count > 0)
+                {
+                    TriggerGeneratePreview();
+                }
                 OnPropertyChanged("Collection");
                 OnPropertyChanged("Command_ExecuteDirectoryImport");
 
@@ -182,9 +185,9 @@ namespace Mailroom.ViewModels.MailViews
             {
                 _level = value;
                 // The tree may not exist yet, because Level can be bound before a folder is
-                // chosen; TriggerGeneratePreview calls First() and would throw on an empty
-                // collection.
-                if (_collection.Count > 0)
+                // chosen; TriggerGeneratePreview calls First() and would throw on a missing or
+                // empty collection.
+                if (_collection != null && _collection.Count > 0)
                 {
                     TriggerGeneratePreview();
                 }
@@ -412,7 +415,9 @@ namespace Mailroom.ViewModels.MailViews
                 lstLevels.Add(level);
             }
 
-            foreach (var dir in Directory.GetDirectories(root.Path))
+            // Folders the user cannot read are left out (the options skip them), with hidden and
+            // system entries kept.
+            foreach (var dir in Directory.GetDirectories(root.Path, "*", new EnumerationOptions { AttributesToSkip = 0 }))
             {
                 DirectoryInfo _dri = new DirectoryInfo(dir);
                 
@@ -422,7 +427,7 @@ namespace Mailroom.ViewModels.MailViews
 
             }
 
-            foreach (var filedir in Directory.GetFiles(root.Path))
+            foreach (var filedir in Directory.GetFiles(root.Path, "*", new EnumerationOptions { AttributesToSkip = 0 }))
             {
                 FileInfo _fil = new FileInfo(filedir);
 
@@ -462,7 +467,7 @@ namespace Mailroom.ViewModels.MailViews
             {
                 if (item.IsSelected && SeparateByFiles)
                 {
-                    foreach (var thisFile in item.Items.Where(q => q.Type == MailroomTreeViewItemType.File))
+                    foreach (var thisFile in GetFileItemsForPreview(item))
                     {
                         // The running totals here are only preview counts. ExecuteDirectoryImport
                         // recomputes them from PreviewCollection before uploading.
@@ -514,15 +519,16 @@ namespace Mailroom.ViewModels.MailViews
                 continue;
             }
 
-            // Only the root's own files need handling here, because subfolders were covered by the
-            // loop above. Without a file, the root yields no document.
+            // Only the root's files, with those of its unselected subfolders, need handling here,
+            // because selected subfolders were covered by the loop above. Without a file, the root
+            // yields no document.
             if (directoryTarget.IsSelected && directoryTarget.Path == _localDirectory)
             {
 
                 if (SeparateByFiles)
                 {
 
-                    var thisItems = directoryTarget.Items.Where(q => q.Type == MailroomTreeViewItemType.File);
+                    var thisItems = GetFileItemsForPreview(directoryTarget);
 
                     foreach (var thisFile in thisItems)
                     {
@@ -544,7 +550,7 @@ namespace Mailroom.ViewModels.MailViews
 
 
                 }
-                else if (directoryTarget.Items.Any(q => q.Type == MailroomTreeViewItemType.File))
+                else if (GetFilesForPreview(directoryTarget).Any())
                 {
                     _totalMails++;
                     ImportFolderItemPreviewViewModel vn = new ImportFolderItemPreviewViewModel();
@@ -565,6 +571,16 @@ namespace Mailroom.ViewModels.MailViews
 
                 
             }
+        }
+
+        /// <summary>
+        /// The file items of a folder and of its unselected subfolders, as GetFilesForPreview
+        /// gathers their paths.
+        /// </summary>
+        private IEnumerable<MailroomTreeViewItemViewModel> GetFileItemsForPreview(MailroomTreeViewItemViewModel dir)
+        {
+            return dir.Items.Where(q => q.Type == MailroomTreeViewItemType.File)
+                .Concat(dir.Items.Where(q => q.Type == MailroomTreeViewItemType.Folder && q.IsSelected == false).SelectMany(GetFileItemsForPreview));
         }
 
         private List<string> GetFilesForPreview(MailroomTreeViewItemViewModel dir)
