@@ -49,8 +49,8 @@ namespace Mailroom.Services
 
         public void LoadFileLog()
         {
-            // Each log line has the form "path#date". When a path appears more than once, the
-            // first date is kept.
+            // Each log line has the form "path#date", split at its last '#' since a path may hold
+            // one. When a path appears more than once, the first date is kept.
             var filePath = $"{_configuration.Path}/.mailroomfolderwatchlog";
             FileLog = new Dictionary<string, string>();
 
@@ -58,7 +58,9 @@ namespace Mailroom.Services
             {
                 while (!readStream.EndOfStream)
                 {
-                    var chunks = readStream.ReadLine().Split('#');
+                    var line = readStream.ReadLine();
+                    var at = line.LastIndexOf('#');
+                    var chunks = new[] { line.Substring(0, at), line.Substring(at + 1) };
 
                     if (!FileLog.ContainsKey(chunks[0]))
                     {
@@ -153,22 +155,26 @@ namespace Mailroom.Services
                     return;
                 }
 
-                // A path already queued is ignored, so repeated Created events for one file queue
-                // it only once.
-                if (_workingOn.Contains(e.FullPath))
+                // The queue, the log and the flag are shared with the completions on other threads.
+                lock (_workingOn)
                 {
-                    return;
-                }
-
-                if (!FileLog.ContainsKey(e.FullPath))
-                {
-                    _workingOn.Add(e.FullPath);
-
-                    // Only starts a chain when none is running. A running chain picks this entry
-                    // up when it reaches it.
-                    if (!IsProcessing)
+                    // A path already queued is ignored, so repeated Created events for one file queue
+                    // it only once.
+                    if (_workingOn.Contains(e.FullPath))
                     {
-                        ProcessNewEntries();
+                        return;
+                    }
+
+                    if (!FileLog.ContainsKey(e.FullPath))
+                    {
+                        _workingOn.Add(e.FullPath);
+
+                        // Only starts a chain when none is running. A running chain picks this entry
+                        // up when it reaches it.
+                        if (!IsProcessing)
+                        {
+                            ProcessNewEntries();
+                        }
                     }
                 }
             }
@@ -213,17 +219,22 @@ namespace Mailroom.Services
 
             GenerateMailEntry(_configuration, target, (result) =>
             {
-                LogFile(target, result);
-
-                _workingOn.Remove(target);
-
-                if (_workingOn.Count == 0)
+                // Created events and completions come on other threads, so the queue is
+                // changed under its lock.
+                lock (_workingOn)
                 {
-                    IsProcessing = false;
-                }
-                else
-                {
-                    ProcessNewEntries();
+                    LogFile(target, result);
+
+                    _workingOn.Remove(target);
+
+                    if (_workingOn.Count == 0)
+                    {
+                        IsProcessing = false;
+                    }
+                    else
+                    {
+                        ProcessNewEntries();
+                    }
                 }
             });
         }

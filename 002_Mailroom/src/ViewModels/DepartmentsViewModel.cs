@@ -229,6 +229,9 @@ namespace Mailroom.ViewModels
                             Selected = Departments.FirstOrDefault(q => q.Designation == Selected.Designation) ?? Departments.First();
                         }
 
+                        // A search still typed in filters the reloaded list too.
+                        if (!string.IsNullOrEmpty(DepartmentSearch)) DepartmentSearch = DepartmentSearch;
+
                     }
                     else
                     {

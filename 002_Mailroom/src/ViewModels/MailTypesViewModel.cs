@@ -161,6 +161,15 @@ namespace Mailroom.ViewModels
 
                     MailTypes = new ObservableCollection<MailTypeViewModel>(_mailTypesFull.OrderBy(q => q.Tag.Name));
 
+                    // A search still typed in filters the reloaded list too; the setter filters
+                    // only a changed text, so the text is set again from empty.
+                    var search = _mailTypeSearch;
+                    if (!string.IsNullOrEmpty(search))
+                    {
+                        _mailTypeSearch = null;
+                        MailTypeSearch = search;
+                    }
+
                     OnPropertyChanged(nameof(Selected));
                     OnPropertyChanged(nameof(MailTypes));
                 }),

@@ -391,10 +391,7 @@ namespace Mailroom.ViewModels
                     OnPropertyChanged("MailType");
                     OnPropertyChanged(nameof(lstMailType));
 
-                }, (data) =>
-                {
-
-                });
+                }, ShowMessages);
             }
             catch (Exception ex)
             {

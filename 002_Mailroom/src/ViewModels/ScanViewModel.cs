@@ -194,9 +194,10 @@ namespace Mailroom.ViewModels
                             ScanColorType.Add(sd);
                             if (sd.Code == _ScanColorType)
                             {
-                                // Set on the field, skipping UpdatePreferences and change
-                                // notification, so the view is not told about this preselection.
+                                // Set on the field, skipping UpdatePreferences; the view is told
+                                // about this preselection.
                                 _selectedColorType = sd;
+                                OnPropertyChanged(nameof(SelectedColorType));
                             }
                         }
                     }

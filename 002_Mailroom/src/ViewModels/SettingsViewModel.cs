@@ -567,11 +567,12 @@ namespace Mailroom.ViewModels
                 if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     MemoryStream outputStream = new MemoryStream();
-                    System.Drawing.Bitmap orginalBitmap = new System.Drawing.Bitmap(ofd.FileName);
+                    using System.Drawing.Bitmap orginalBitmap = new System.Drawing.Bitmap(ofd.FileName);
 
                     // The image is resized to 200x200 and saved in the format of the source file.
                     // The stream position is left at the end after Save.
-                    ImageHelper.ResizeImage(orginalBitmap, new System.Drawing.Size(200, 200), true).Save(outputStream, orginalBitmap.RawFormat);
+                    using var resizedBitmap = ImageHelper.ResizeImage(orginalBitmap, new System.Drawing.Size(200, 200), true);
+                    resizedBitmap.Save(outputStream, orginalBitmap.RawFormat);
 
                     AvatarService service = ServiceProvider.GetService<AvatarService>();
                     // After a successful upload both this screen and the user view model reload

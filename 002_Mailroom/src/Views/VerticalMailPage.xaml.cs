@@ -98,8 +98,8 @@ namespace Mailroom.Views
         }
 
         /// <summary>
-        /// Copy wins over Move when both are allowed. Handled stops WPF from replacing the cursor
-        /// set here.
+        /// Copy wins over Move when both are allowed. Turning the default cursors off and Handled
+        /// stop WPF from replacing the cursor set here.
         /// </summary>
         private void Mail_GiveFeedback(object sender, GiveFeedbackEventArgs e)
         {
@@ -118,6 +118,7 @@ namespace Mailroom.Views
                 Mouse.SetCursor(Cursors.No);
             }
 
+            e.UseDefaultCursors = false;
             e.Handled = true;
         }
 

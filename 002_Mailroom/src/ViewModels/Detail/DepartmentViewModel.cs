@@ -507,7 +507,8 @@ namespace Mailroom.ViewModels.Detail
                     using var image = new System.Drawing.Bitmap(dlg.FileName);
                     // Scales the picture to 200 by 200 and keeps the source file's format before
                     // upload; on success the avatar is reloaded.
-                    Helpers.ImageHelper.ResizeImage(image, new System.Drawing.Size(200, 200), true).Save(stream, image.RawFormat);
+                    using var resizedImage = Helpers.ImageHelper.ResizeImage(image, new System.Drawing.Size(200, 200), true);
+                    resizedImage.Save(stream, image.RawFormat);
                     ServiceProvider.GetService<AvatarService>().PostAvatar(Id, stream,
                         () => this.HandleAvatarLoad(),
                         m => this.ShowMessages(m));

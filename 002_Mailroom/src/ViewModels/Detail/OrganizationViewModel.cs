@@ -169,7 +169,10 @@ namespace Mailroom.ViewModels.Detail
         {
             try
             {
-                Contacts.Add(new ContactViewModel(contact, EditContact, null, DeleteContact));
+                var contactViewModel = new ContactViewModel(contact, EditContact, null, DeleteContact);
+                Contacts.Add(contactViewModel);
+                // A contact added after the load joins the search snapshot too.
+                ContactsToSearch.Add(contactViewModel);
             }
             catch (Exception e)
             {
@@ -270,6 +273,7 @@ namespace Mailroom.ViewModels.Detail
                             delegate (bool u)
                             {
                                 Contacts.Remove(contactvm);
+                                ContactsToSearch.Remove(contactvm);
 
                             }, ShowMessages);
                     }
@@ -340,10 +344,10 @@ namespace Mailroom.ViewModels.Detail
                 {
                     var stream = new MemoryStream();
 
-                    Bitmap image = new Bitmap(dlg.FileName);
+                    using Bitmap image = new Bitmap(dlg.FileName);
 
                     // Fits the picture to 200 x 200 before upload.
-                    var resizedImage = ImageHelper.ResizeImage(image, new Size(200, 200), true);
+                    using var resizedImage = ImageHelper.ResizeImage(image, new Size(200, 200), true);
 
                     //Save output
                     resizedImage.Save(stream, image.RawFormat);

@@ -569,15 +569,13 @@ namespace Mailroom.ViewModels.MailViews
                 var mailTypeService = ServiceProvider.GetService<MailTypeService>();
 
                 // The list is filled asynchronously by the service callback, so it can still be
-                // empty right after construction. Load errors are ignored, which leaves the list
-                // empty.
+                // empty right after construction. Load errors are shown and leave the list empty.
                 mailTypeService.GetAll(data => {
 
                     data.ForEach(o => {
                         lstMailType.Add(new MailTypeViewModel(o));
                     });
-                }, data => {
-                });
+                }, ShowMessages);
             }
             catch (Exception)
             {
