@@ -162,7 +162,7 @@ namespace Mailroom.ViewModels
                     MailTypes = new ObservableCollection<MailTypeViewModel>(_mailTypesFull.OrderBy(q => q.Tag.Name));
 
                     // A search still typed in filters the reloaded list too; the setter filters
-                    // only a changed text, so the text is set again from empty.
+                    // only a changed text, so the field is cleared and the text set again.
                     var search = _mailTypeSearch;
                     if (!string.IsNullOrEmpty(search))
                     {
