@@ -574,8 +574,8 @@ namespace Mailroom.ViewModels.MailViews
         }
 
         /// <summary>
-        /// The file items of a folder and of its unselected subfolders, as GetFilesForPreview
-        /// gathers their paths.
+        /// The file items of a folder and of its unselected subfolders: unselected subfolders fold
+        /// into the nearest selected ancestor, so each file lands in exactly one document.
         /// </summary>
         private IEnumerable<MailroomTreeViewItemViewModel> GetFileItemsForPreview(MailroomTreeViewItemViewModel dir)
         {
@@ -585,21 +585,7 @@ namespace Mailroom.ViewModels.MailViews
 
         private List<string> GetFilesForPreview(MailroomTreeViewItemViewModel dir)
         {
-            List<string> result = new List<string>();
-
-            foreach (var item in dir.Items.Where(q=> q.Type == MailroomTreeViewItemType.File))
-            {
-                result.Add(item.Path);
-            }
-
-            // Unselected subfolders fold into the nearest selected ancestor, so each file lands in
-            // exactly one document.
-            foreach (var item in dir.Items.Where(q => q.Type == MailroomTreeViewItemType.Folder && q.IsSelected == false))
-            {
-                result.AddRange(GetFilesForPreview(item));
-            }
-
-            return result;
+            return GetFileItemsForPreview(dir).Select(q => q.Path).ToList();
         }
 
         private void LoadMailType()
