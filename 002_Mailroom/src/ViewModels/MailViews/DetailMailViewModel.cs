@@ -577,8 +577,9 @@ namespace Mailroom.ViewModels.MailViews
                     });
                 }, ShowMessages);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowException(ex);
             }
         }
         #endregion
