@@ -214,7 +214,7 @@ namespace MailroomServer
         {
             foreach (var action in actions)
             {
-                action.result = new Mailroom.Core.Models.System.ApiErrorMessage { errorCode = 0, errorSeverity = Mailroom.Core.Models.System.ApiResultErrorSeverity.Succes, errorMessage = "OK" };
+                action.result = new Mailroom.Core.Models.System.ApiErrorMessage { errorCode = 0, errorSeverity = Mailroom.Core.Models.System.ApiResultErrorSeverity.Success, errorMessage = "OK" };
                 if (action.mailtagcollectiontype == mMailTagCollectionType.ArchiveEntity && action.action == TagAction.Mark)
                 {
                     var entity = (IBaseEntityWithTag)(Find("Department", action.tagid) ?? Find("Organization", action.tagid));

@@ -49,7 +49,7 @@ namespace Mailroom.Core.Tests
             var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             call(value => done.TrySetResult(value), messages =>
             {
-                if (messages != null && messages.Any(m => m.errorSeverity != ApiResultErrorSeverity.Succes))
+                if (messages != null && messages.Any(m => m.errorSeverity != ApiResultErrorSeverity.Success))
                     done.TrySetException(new Exception(string.Join("; ", messages.Select(m => m.errorMessage))));
             });
             return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));

@@ -42,14 +42,10 @@ namespace Mailroom.Core.Models.System
 	{
 		Info = 1,
 		Error = 2,
-		Succes = 3,
-		info = Info,
-		Information = Info,
-		error = Error,
-		success = Succes,
+		Success = 3,
 		Critical = 4,
 		Warning = 5,
-		CANCEL = 6
+		Cancel = 6
 	}
 
 }

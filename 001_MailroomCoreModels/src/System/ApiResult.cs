@@ -34,7 +34,7 @@ namespace Mailroom.Core.Models.System
 		}
 
 		/// <summary>
-		/// Status stays NotOk here, even when the severity is Info or Succes.
+		/// Status stays NotOk here, even when the severity is Info or Success.
 		/// </summary>
 		public ApiResult(String message,ApiResultErrorSeverity? apiResultErrorSeverity)
 		{
@@ -69,9 +69,6 @@ namespace Mailroom.Core.Models.System
 	{
 		Ok = 1,
 		NotOk = 2,
-		Error = 3,
-		Success = Ok,
-		OK = Ok,
-		success = Ok
+		Error = 3
 	}
 }

@@ -84,7 +84,7 @@ namespace Mailroom.Models
         public ImportFolderItemPreviewViewModel()
         {
             // Payloads start with empty tag lists so GetTags works before any tag is added.
-            TagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tag);
+            TagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tags);
             FromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.From);
             ToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.To);
         }

@@ -96,9 +96,9 @@ namespace Mailroom.Services
             LogHelper.Log(apiErrorMessage);
             switch (apiErrorMessage.errorSeverity)
             {
-                case ApiResultErrorSeverity.success: ShowSucces(apiErrorMessage.errorMessage); break;
-                case ApiResultErrorSeverity.info: ShowInformation(apiErrorMessage.errorMessage); break;
-                case ApiResultErrorSeverity.error: ShowError(apiErrorMessage.errorMessage); break;
+                case ApiResultErrorSeverity.Success: ShowSucces(apiErrorMessage.errorMessage); break;
+                case ApiResultErrorSeverity.Info: ShowInformation(apiErrorMessage.errorMessage); break;
+                case ApiResultErrorSeverity.Error: ShowError(apiErrorMessage.errorMessage); break;
                 default: break;
             }
         }
@@ -117,7 +117,7 @@ namespace Mailroom.Services
             {
                 LogHelper.Log(ex);
                 var error = new ApiErrorMessage();
-                error.errorSeverity = ApiResultErrorSeverity.error;
+                error.errorSeverity = ApiResultErrorSeverity.Error;
                 error.errorCode = 1;
                 error.errorMessage = ex.Message;
                 if (ex.InnerException != null)

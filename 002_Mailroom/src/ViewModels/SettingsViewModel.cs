@@ -208,7 +208,7 @@ namespace Mailroom.ViewModels
                     {
                         errorMessage = Mailroom.Language.Resources.msg_ErrorTooManyAreas,
                         errorCode = -92,
-                        errorSeverity = ApiResultErrorSeverity.error
+                        errorSeverity = ApiResultErrorSeverity.Error
                     });
                     return;
                 }
@@ -269,7 +269,7 @@ namespace Mailroom.ViewModels
             // If either box was never set, Decrypt receives null.
             if (ServerEncryptionService.Decrypt(encNewPassword) != ServerEncryptionService.Decrypt(encNewPasswordConfirmation))
             {
-                ShowMessage(new ApiErrorMessage {  errorMessage = "password mismatch", errorSeverity = ApiResultErrorSeverity.error });
+                ShowMessage(new ApiErrorMessage {  errorMessage = "password mismatch", errorSeverity = ApiResultErrorSeverity.Error });
                 return;
             }
 

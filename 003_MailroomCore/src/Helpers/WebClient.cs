@@ -63,7 +63,7 @@ namespace Mailroom.Core.Helpers
                     response.Extract<ApiResult<T>>(result =>
                     {
                         // An HTTP 2xx reply whose status is not Success still counts as a failure.
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                             success.Invoke(result.Data);
                         else
                             failed.Invoke();
@@ -109,7 +109,7 @@ namespace Mailroom.Core.Helpers
                 {
                     response.Extract<ApiResult<T>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             success.Invoke(true);
                             messages.Invoke(result.apiErrorMessages);
@@ -157,7 +157,7 @@ namespace Mailroom.Core.Helpers
                     // Unlike the entity overload, this one leaves the local cache untouched.
                     response.Extract<ApiResult<T>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             success.Invoke(true);
                             messages.Invoke(result.apiErrorMessages);
@@ -193,7 +193,7 @@ namespace Mailroom.Core.Helpers
                 {
                     response.Extract<ApiResult<T>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             // Callbacks run before the cache write, so they see the server copy first.
                             success.Invoke(result.Data);
@@ -251,7 +251,7 @@ namespace Mailroom.Core.Helpers
                     {
                         response.Extract<ApiResult<List<T>>>(result =>
                         {
-                            if (result.apiResultStatus == ApiResultSatus.Success)
+                            if (result.apiResultStatus == ApiResultSatus.Ok)
                             {
                                 success.Invoke(result.Data);
                                 messages.Invoke(result.apiErrorMessages);
@@ -309,7 +309,7 @@ namespace Mailroom.Core.Helpers
                 {
                     var result = response.Extract<ApiResult<T>>();
                     // Any HTTP or API failure falls through to default(T).
-                    if (result.apiResultStatus == ApiResultSatus.Success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                         return result.Data;
                 }
             }
@@ -381,7 +381,7 @@ namespace Mailroom.Core.Helpers
                 {
                     response.Extract<ApiResult<List<mTagsActions>>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             success.Invoke(result.Data);
                         }
@@ -418,7 +418,7 @@ namespace Mailroom.Core.Helpers
                 {
                     response.Extract<ApiResult<List<mTag>>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.Success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             success.Invoke(result.Data);
                         }

@@ -80,13 +80,7 @@ namespace Mailroom.Core.Models.Data.Mail
         From=0,
         To ,
         Tags ,
-        ArchiveEntity = 3,
-        FROM = From,
-        OBJECT_FROM = From,
-        TO = To,
-        OBJECT_TO = To,
-        TAG = Tags,
-        Tag = Tags
+        ArchiveEntity = 3
     } 
 
 
@@ -134,7 +128,6 @@ namespace Mailroom.Core.Models.Data.Mail
         Attach,
         Reference,
         ContactData,
-        ATTACHMENT = Attach,
     }
 
     /// <summary>
@@ -147,15 +140,13 @@ namespace Mailroom.Core.Models.Data.Mail
         InsertionDate,
         UpdateDate,
         Reference,
-        Subject,
-        createddatetime = InsertionDate
+        Subject
     }
 
     public enum MailOrder
     {
         Ascending = 0,
-        Descending = 1,
-        desc = Descending
+        Descending = 1
     }
 
 

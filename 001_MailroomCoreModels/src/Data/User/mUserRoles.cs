@@ -7,9 +7,6 @@ namespace Mailroom.Core.Models.Data.User
     {
         Administrator = 0,
         MailHandler = 1,
-        User = 2,
-        RoleAdministrator = Administrator,
-        RoleMailHandler = MailHandler,
-        RoleUser = User
+        User = 2
     }
 }

@@ -61,9 +61,9 @@ namespace Mailroom.ViewModels.Detail
             // back.
             LoadMailType(() => { });
 
-            MasterTagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.TAG, () => { });
-            MasterFromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.FROM, () => { });
-            MasterToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.TO, () => { });
+            MasterTagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tags, () => { });
+            MasterFromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.From, () => { });
+            MasterToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.To, () => { });
 
             OnPropertyChanged("MasterTagPayload");
             OnPropertyChanged("MasterFromPayload");
@@ -90,9 +90,9 @@ namespace Mailroom.ViewModels.Detail
 
             FolderPath = job.Path;
 
-            MasterTagPayload = new MultipleTag2ViewModel(job.Tags, mMailTagCollectionType.TAG, () => { });
-            MasterFromPayload = new MultipleTag2ViewModel(job.From, mMailTagCollectionType.FROM, () => { });
-            MasterToPayload = new MultipleTag2ViewModel(job.To, mMailTagCollectionType.TO, () => { });
+            MasterTagPayload = new MultipleTag2ViewModel(job.Tags, mMailTagCollectionType.Tags, () => { });
+            MasterFromPayload = new MultipleTag2ViewModel(job.From, mMailTagCollectionType.From, () => { });
+            MasterToPayload = new MultipleTag2ViewModel(job.To, mMailTagCollectionType.To, () => { });
             
             OnPropertyChanged("MasterTagPayload");
             OnPropertyChanged("MasterFromPayload");
@@ -130,7 +130,7 @@ namespace Mailroom.ViewModels.Detail
                 }
                 else
                 {
-                    ShowMessage(new ApiErrorMessage() { errorMessage = Resources.msg_UnableToSaveAutomationJob, errorSeverity = ApiResultErrorSeverity.CANCEL });
+                    ShowMessage(new ApiErrorMessage() { errorMessage = Resources.msg_UnableToSaveAutomationJob, errorSeverity = ApiResultErrorSeverity.Cancel });
                 }
             }
             catch (Exception ex)

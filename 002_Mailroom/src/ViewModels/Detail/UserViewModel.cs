@@ -85,48 +85,48 @@ namespace Mailroom.ViewModels.Detail
         /// </summary>
         public bool IsUser
         {
-            get => Roles.Contains(mUserRoles.RoleUser);
+            get => Roles.Contains(mUserRoles.User);
             set
             {
-                if (Roles.Contains(mUserRoles.RoleUser) && value == false)
+                if (Roles.Contains(mUserRoles.User) && value == false)
                 {
-                    Roles.Remove(mUserRoles.RoleUser);
+                    Roles.Remove(mUserRoles.User);
                 }
-                else if (!Roles.Contains(mUserRoles.RoleUser) && value)
+                else if (!Roles.Contains(mUserRoles.User) && value)
                 {
-                    Roles.Add(mUserRoles.RoleUser);
+                    Roles.Add(mUserRoles.User);
                 }
                 SetNewRoles();
             }
         }
         public bool IsMailHandler
         {
-            get => Roles.Contains(mUserRoles.RoleMailHandler);
+            get => Roles.Contains(mUserRoles.MailHandler);
             set
             {
-                if (Roles.Contains(mUserRoles.RoleMailHandler) && value == false)
+                if (Roles.Contains(mUserRoles.MailHandler) && value == false)
                 {
-                    Roles.Remove(mUserRoles.RoleMailHandler);
+                    Roles.Remove(mUserRoles.MailHandler);
                 }
-                else if (!Roles.Contains(mUserRoles.RoleMailHandler) && value)
+                else if (!Roles.Contains(mUserRoles.MailHandler) && value)
                 {
-                    Roles.Add(mUserRoles.RoleMailHandler);
+                    Roles.Add(mUserRoles.MailHandler);
                 }
                 SetNewRoles();
             }
         }
         public bool IsAdministrator
         {
-            get => Roles.Contains(mUserRoles.RoleAdministrator);
+            get => Roles.Contains(mUserRoles.Administrator);
             set
             {
-                if (Roles.Contains(mUserRoles.RoleAdministrator) && value == false)
+                if (Roles.Contains(mUserRoles.Administrator) && value == false)
                 {
-                    Roles.Remove(mUserRoles.RoleAdministrator);
+                    Roles.Remove(mUserRoles.Administrator);
                 }
-                else if (!Roles.Contains(mUserRoles.RoleAdministrator) && value)
+                else if (!Roles.Contains(mUserRoles.Administrator) && value)
                 {
-                    Roles.Add(mUserRoles.RoleAdministrator);
+                    Roles.Add(mUserRoles.Administrator);
                 }
                 SetNewRoles();
             }

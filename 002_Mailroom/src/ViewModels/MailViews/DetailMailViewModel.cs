@@ -164,9 +164,9 @@ namespace Mailroom.ViewModels.MailViews
             Subject = template.Subject;
             Body = template.Body;
             BodyFormatted = template.BodyFormatted;
-            FromPayload = new MultipleTag2ViewModel(template.FromPayload.GetTags(), mMailTagCollectionType.OBJECT_FROM);
-            ToPayload = new MultipleTag2ViewModel(template.ToPayload.GetTags(), mMailTagCollectionType.OBJECT_TO);
-            TagPayload = new MultipleTag2ViewModel(template.TagPayload.GetTags(), mMailTagCollectionType.TAG);
+            FromPayload = new MultipleTag2ViewModel(template.FromPayload.GetTags(), mMailTagCollectionType.From);
+            ToPayload = new MultipleTag2ViewModel(template.ToPayload.GetTags(), mMailTagCollectionType.To);
+            TagPayload = new MultipleTag2ViewModel(template.TagPayload.GetTags(), mMailTagCollectionType.Tags);
             
             // This shares the template's collection instead of copying it, so changes through
             // either view model show up in both.
@@ -204,9 +204,9 @@ namespace Mailroom.ViewModels.MailViews
             From = m.From;
             To = m.To;
             AttachList = m.Attachs;
-            TagPayload = new MultipleTag2ViewModel(Tags, m.Id, mMailTagCollectionType.TAG);
-            FromPayload = new MultipleTag2ViewModel(From, m.Id, mMailTagCollectionType.OBJECT_FROM);
-            ToPayload = new MultipleTag2ViewModel(To, m.Id, mMailTagCollectionType.OBJECT_TO);
+            TagPayload = new MultipleTag2ViewModel(Tags, m.Id, mMailTagCollectionType.Tags);
+            FromPayload = new MultipleTag2ViewModel(From, m.Id, mMailTagCollectionType.From);
+            ToPayload = new MultipleTag2ViewModel(To, m.Id, mMailTagCollectionType.To);
 
             RichTextBody = new RichTextUserControlViewModel(QuoteToTag, SaveRichTextImagesCallback)
             {
@@ -231,9 +231,9 @@ namespace Mailroom.ViewModels.MailViews
         {
             _mailService = ServiceProvider.GetService<MailService>();
 
-            TagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.TAG);
-            FromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.OBJECT_FROM);
-            ToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.OBJECT_TO);
+            TagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tags);
+            FromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.From);
+            ToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.To);
 
             Date = DateTime.Now;
 
@@ -394,7 +394,7 @@ namespace Mailroom.ViewModels.MailViews
                     if (SearchHits != null)
                     {
                         containsSearchHit = SearchHits.Any(q =>
-                        q.Type == SearchHitType.ATTACHMENT &&
+                        q.Type == SearchHitType.Attach &&
                         q.AttachId == entry.Id
                     );
                     }

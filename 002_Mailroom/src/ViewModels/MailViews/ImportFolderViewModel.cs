@@ -66,7 +66,7 @@ namespace Mailroom.ViewModels.MailViews
                     CloseDialog();
 
                     ApiErrorMessage emsg = new ApiErrorMessage();
-                    emsg.errorSeverity = ApiResultErrorSeverity.Information;
+                    emsg.errorSeverity = ApiResultErrorSeverity.Info;
                     emsg.errorMessage = $"{_totalMails} {Mailroom.Language.Resources.msg_documentsadded} {_totalAttachments} {Mailroom.Language.Resources.msg_files}";
 
                     ShowMessage(emsg);
@@ -308,7 +308,7 @@ namespace Mailroom.ViewModels.MailViews
             
             LoadMailType();
 
-            MasterTagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tag, () => { });
+            MasterTagPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.Tags, () => { });
             MasterFromPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.From, () => { });
             MasterToPayload = new MultipleTag2ViewModel(new List<mTag>(), mMailTagCollectionType.To, () => { });
 

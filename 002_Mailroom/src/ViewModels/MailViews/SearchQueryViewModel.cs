@@ -62,9 +62,9 @@ namespace Mailroom.ViewModels.MailViews
 
             // OverrideUserRoles is set on all three tag pickers so the search can use any tag, not
             // only those the user's roles allow.
-            FromTags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.FROM) { OverrideUserRoles = true } ;
-            ToTags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.TO) { OverrideUserRoles = true };
-            Tags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.TAG) { OverrideUserRoles = true };
+            FromTags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.From) { OverrideUserRoles = true } ;
+            ToTags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.To) { OverrideUserRoles = true };
+            Tags = new MultipleTag2ViewModel(new List<Core.Models.Data.Tag.mTag>(), Core.Models.Data.Mail.mMailTagCollectionType.Tags) { OverrideUserRoles = true };
 
             FromDateTime = new DateTime(DateTime.Now.Year, 1, 1);
             ToDateTime = DateTime.Now;
@@ -74,8 +74,8 @@ namespace Mailroom.ViewModels.MailViews
             // so the query builders fall back to Guid.Empty for them.
             Type = new MailTypeViewModel();
             ToDateRef = DateTime.Now;
-            Sort = MailSort.createddatetime;
-            Order = MailOrder.desc;
+            Sort = MailSort.InsertionDate;
+            Order = MailOrder.Descending;
 
             ArchiveId = Guid.Empty;
         }
@@ -235,8 +235,8 @@ namespace Mailroom.ViewModels.MailViews
 
             FromDateRef = new DateTime(DateTime.Now.Year, 1, 1);
             ToDateRef = DateTime.Now;
-            Sort = MailSort.createddatetime;
-            Order = MailOrder.desc;
+            Sort = MailSort.InsertionDate;
+            Order = MailOrder.Descending;
 
             ArchiveId = Guid.Empty;
 

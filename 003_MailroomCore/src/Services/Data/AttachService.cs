@@ -130,7 +130,7 @@ namespace Mailroom.Core.Services.Data
                     {
                         responseOfset.Extract<ApiResult<long>>(result =>
                         {
-                            if (result.apiResultStatus == ApiResultSatus.OK)
+                            if (result.apiResultStatus == ApiResultSatus.Ok)
                             {
                                 // Seek is relative to the current position, so dataStream must sit
                                 // at its start for the offset to mean bytes already uploaded.
@@ -243,7 +243,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<mOcrSuggestedTagsPayload>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.OK)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         // Data is read only on OK; the messages callback is invoked on every
                         // parsed response, including an empty or null list on success.

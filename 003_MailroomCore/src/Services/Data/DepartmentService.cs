@@ -35,7 +35,7 @@ namespace Mailroom.Core.Services.Data
             if (response.IsSuccessStatusCode)
             {
                 var result = response.Extract<ApiResult<List<mUser>>>();
-                if (result.apiResultStatus == ApiResultSatus.OK)
+                if (result.apiResultStatus == ApiResultSatus.Ok)
                 {
                     success(result.Data);
                 }
@@ -57,7 +57,7 @@ namespace Mailroom.Core.Services.Data
             if (response.IsSuccessStatusCode)
             {
                 var result=response.Extract<ApiResult<mUser>>();
-                if (result.apiResultStatus==ApiResultSatus.OK)
+                if (result.apiResultStatus==ApiResultSatus.Ok)
                 {
                     success(result.Data);
                 }
@@ -75,7 +75,7 @@ namespace Mailroom.Core.Services.Data
             if (response.IsSuccessStatusCode)
             {
                 var result = response.Extract<ApiResult<mUser>>();
-                if (result.apiResultStatus == ApiResultSatus.OK)
+                if (result.apiResultStatus == ApiResultSatus.Ok)
                 {
                     success(result.Data);
                 }

@@ -41,14 +41,14 @@ namespace Mailroom.Core.Services.Data
             {
                 // messages is invoked without a null check here, unlike the other branches, so a
                 // null messages callback throws once attempts run out.
-                if (i == 0) { messages.Invoke(new List<ApiErrorMessage> { new ApiErrorMessage { errorSeverity = ApiResultErrorSeverity.error, errorMessage = "Failed to remote save attachment" } }); return; }
+                if (i == 0) { messages.Invoke(new List<ApiErrorMessage> { new ApiErrorMessage { errorSeverity = ApiResultErrorSeverity.Error, errorMessage = "Failed to remote save attachment" } }); return; }
                 var response = await GetClient().PostAsJsonAsync("/api/" + _controllerName + "/AddAttach", attach);
 
                 if (response.IsSuccessStatusCode)
                 {
                     response.Extract<ApiResult<mAttach>>(result =>
                     {
-                        if (result.apiResultStatus == ApiResultSatus.success)
+                        if (result.apiResultStatus == ApiResultSatus.Ok)
                         {
                             success?.Invoke(result.Data);
                         }
@@ -84,7 +84,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<string>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -121,7 +121,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<mAttach>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -141,7 +141,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<mMail>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -162,7 +162,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<Guid>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -190,7 +190,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<mMailPaginatedPayload>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -212,7 +212,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<mAttach>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -259,7 +259,7 @@ namespace Mailroom.Core.Services.Data
                     {
                         response.Extract<ApiResult<mMailPaginatedPayload>>(result =>
                         {
-                            if (result.apiResultStatus == ApiResultSatus.success)
+                            if (result.apiResultStatus == ApiResultSatus.Ok)
                             {
                                 // The check covers only success; errors from an outdated search
                                 // can still reach messages.
@@ -299,7 +299,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<bool>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }

@@ -25,7 +25,7 @@ namespace Mailroom.Core.Services.Data
             {
                 var result = response.Extract<ApiResult<List<mContact>>>();
 
-                if (result.apiResultStatus == ApiResultSatus.success)
+                if (result.apiResultStatus == ApiResultSatus.Ok)
                 {
                     success.Invoke(result.Data);
                 }
@@ -50,7 +50,7 @@ namespace Mailroom.Core.Services.Data
             {
                 var result = response.Extract<ApiResult<mContact>>();
 
-                if (result.apiResultStatus == ApiResultSatus.success)
+                if (result.apiResultStatus == ApiResultSatus.Ok)
                 {
                     success.Invoke(result.Data);
                 }

@@ -54,7 +54,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<mTag>>>(result =>
                 {                   
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
@@ -78,7 +78,7 @@ namespace Mailroom.Core.Services.Data
             {
                 response.Extract<ApiResult<List<mTag>>>(result =>
                 {
-                    if (result.apiResultStatus == ApiResultSatus.success)
+                    if (result.apiResultStatus == ApiResultSatus.Ok)
                     {
                         success.Invoke(result.Data);
                     }
