@@ -15,21 +15,17 @@ namespace Mailroom.Core.Models.System
 
 		public ApiErrorMessage(Exception ex)
 		{
-			string lmsgcomplete = "";
-			
 			// Only one level of InnerException is appended; deeper inner exceptions are not
 			// included.
-			lmsgcomplete = ex.Message;
+			string message = ex.Message;
 			if (ex.InnerException != null)
 			{
-				lmsgcomplete= lmsgcomplete + " inner:[ " + ex.InnerException.Message + " ]";
+				message = message + " inner:[ " + ex.InnerException.Message + " ]";
 			}
 		
 			this.errorCode = 1;
-			this.errorMessage = lmsgcomplete;
+			this.errorMessage = message;
 			this.errorSeverity = ApiResultErrorSeverity.Error;
-
-			return;
 		}
 
 

@@ -50,9 +50,7 @@ namespace Mailroom.Core.Models.System
         /// </summary>
         public ApiResult(HttpResponseMessage response)
         {
-            List<ApiErrorMessage> lue = new List<ApiErrorMessage>();
-            lue.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(),errorSeverity=ApiResultErrorSeverity.Error });
-            apiErrorMessages = lue;
+            apiErrorMessages.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(),errorSeverity=ApiResultErrorSeverity.Error });
         }
 
         public T Data { get; set; }
