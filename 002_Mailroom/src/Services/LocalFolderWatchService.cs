@@ -318,11 +318,11 @@ namespace Mailroom.Services
                     decimal size = attach.Size;
 
                     // Upload progress is ignored here.
-                    Action<int> downloadProgress = new Action<int>((res) =>
+                    Action<int> uploadProgress = (res) =>
                     {
-                    });
+                    };
 
-                    Mailroom.Core.Services.FileUploaderService.AddFileToUpload(new FileUploadEntry(id, attachPath, size, downloadProgress, () =>
+                    Mailroom.Core.Services.FileUploaderService.AddFileToUpload(new FileUploadEntry(id, attachPath, size, uploadProgress, () =>
                     {
                         end(true);
                     },

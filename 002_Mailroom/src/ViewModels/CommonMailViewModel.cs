@@ -387,7 +387,7 @@ namespace Mailroom.ViewModels
             {
                 _allMails.Clear();
                 OnPropertyChanged("Mails");
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     _mailService.GetMails(query, mailList =>
                     {
@@ -423,7 +423,7 @@ namespace Mailroom.ViewModels
                             ShowException(ex);
                         }
                     }, (data) => { ShowMessages(data); }, () => { });
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -454,7 +454,7 @@ namespace Mailroom.ViewModels
 
                 // Failures are ignored, leaving lstMailType empty or partly filled.
                 ServiceProvider.GetService<MailTypeService>().GetAll(
-               (List<mMailType> data) => { data.ForEach(o => { MailTypeViewModel v = new MailTypeViewModel(o); lstMailType.Add(v); }); },
+               (List<mMailType> data) => { data.ForEach(o => { lstMailType.Add(new MailTypeViewModel(o)); }); },
                (errors) =>
                {
                });

@@ -116,15 +116,15 @@ namespace Mailroom.ViewModels
 
             _mailTypeService = mailTypeService;
 
-            ServiceProvider.GetService<JournalService>().GetAll((Action<List<mJournal>>)((List<mJournal> data) =>
+            ServiceProvider.GetService<JournalService>().GetAll((List<mJournal> data) =>
             {
                 data.ForEach(q => { this.lstJournal.Add(new JournalViewModel(q)); });
-            }), (Action<List<ApiErrorMessage>>)ShowMessages);
+            }, ShowMessages);
 
-            ServiceProvider.GetService<SaftTDocumentClassificationService>().GetAll((Action<List<mSaftTDocumentClassification>>)((List<mSaftTDocumentClassification> data) =>
+            ServiceProvider.GetService<SaftTDocumentClassificationService>().GetAll((List<mSaftTDocumentClassification> data) =>
             {
                 data.ForEach(q => { this.lstSaftDocumentClassification.Add(new SaftDocumentClassificationViewModel(q)); });
-            }), (Action<List<ApiErrorMessage>>)ShowMessages);
+            }, ShowMessages);
             
             LoadMailTypes();
         }
@@ -132,7 +132,7 @@ namespace Mailroom.ViewModels
         public void LoadMailTypes()
         {
             _mailTypeService.GetAll(
-                (Action<List<mMailType>>)((List<mMailType> res) =>
+                (List<mMailType> res) =>
                 {
                     if (res.Any())
                     {
@@ -172,8 +172,8 @@ namespace Mailroom.ViewModels
 
                     OnPropertyChanged(nameof(Selected));
                     OnPropertyChanged(nameof(MailTypes));
-                }),
-                (Action<List<ApiErrorMessage>>)ShowMessages);
+                },
+                ShowMessages);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace Mailroom.ViewModels
         public void ExecuteNewMailType()
         {
             Selected = new MailTypeViewModel(new mMailType(), _mailTypeService, lstJournal, lstSaftDocumentClassification, this.ExecuteSaveMailType, this.ExecuteDeleteMailType);
-            Selected.SetStateTo(State.New);
+            Selected.SetStateTo(Core.Helpers.ModelState.New);
         }
 
         public void ExecuteDeleteMailType(mMailType mt)
@@ -195,18 +195,18 @@ namespace Mailroom.ViewModels
                     () =>
                     {
                         _mailTypeService.Delete(mt,
-                            (Action<bool>)((bool data) =>
+                            (bool data) =>
                             {
                                 // Cleared before the reload so LoadMailTypes selects the first
                                 // item instead of searching for the deleted designation.
                                 Selected = null;
 
                                 LoadMailTypes();
-                            }),
-                            (Action<List<ApiErrorMessage>>)((List<ApiErrorMessage> messages) =>
+                            },
+                            (List<ApiErrorMessage> messages) =>
                             {
                                 ShowMessages(messages);
-                            }));
+                            });
                     }, null).ShowDialog();
             }
         }
@@ -216,7 +216,7 @@ namespace Mailroom.ViewModels
             try
             {
                 _mailTypeService.Save(mailType,
-                    (Action<mMailType>)((mMailType data) =>
+                    (mMailType data) =>
                     {
                         // Cleared before the reload so that re-selecting in LoadMailTypes does not
                         // raise the unsaved-changes warning.
@@ -228,11 +228,11 @@ namespace Mailroom.ViewModels
                         // The save callback may not run on the UI thread, and the reload replaces
                         // bound collections, so the reload is marshalled to the main thread.
                         ForceMainThreadAction(() => LoadMailTypes());
-                    }),
-                    (Action<List<ApiErrorMessage>>)((List<ApiErrorMessage> messages) =>
+                    },
+                    (List<ApiErrorMessage> messages) =>
                     {
                         ShowMessages(messages);
-                    }));
+                    });
             }
             catch (Exception ex)
             {

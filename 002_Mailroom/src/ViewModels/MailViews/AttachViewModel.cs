@@ -77,7 +77,7 @@ namespace Mailroom.ViewModels.MailViews
         {
             get
             {
-                return new RelayCommand(new Action(ExecutePreviewAttachment), () => true);
+                return new RelayCommand(ExecutePreviewAttachment, () => true);
             }
         }
 
