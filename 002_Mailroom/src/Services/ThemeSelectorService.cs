@@ -56,8 +56,8 @@ namespace Mailroom.Services
                 ThemeManager.Current.ThemeSyncMode = ThemeSyncMode.SyncWithAppMode;
                 // Any other value is looked up by the enum member's name, so each non-default
                 // AppTheme name must equal a registered theme's Name.
-                var darkHighContrastTheme = ThemeManager.Current.Themes.FirstOrDefault(q => q.Name == $"{theme}");
-                ThemeManager.Current.ChangeTheme(Application.Current, darkHighContrastTheme);
+                var namedTheme = ThemeManager.Current.Themes.FirstOrDefault(q => q.Name == $"{theme}");
+                ThemeManager.Current.ChangeTheme(Application.Current, namedTheme);
             }
 
             // Stored as the enum name so GetCurrentTheme can parse it back.

@@ -78,7 +78,7 @@ namespace Mailroom.Services
             });
         }
 
-        public static void ShowSucces(string msg)
+        public static void ShowSuccess(string msg)
         {
             LogHelper.Log(msg);
             GetNotifier().ShowSuccess(msg, new MessageOptions
@@ -96,7 +96,7 @@ namespace Mailroom.Services
             LogHelper.Log(apiErrorMessage);
             switch (apiErrorMessage.errorSeverity)
             {
-                case ApiResultErrorSeverity.Success: ShowSucces(apiErrorMessage.errorMessage); break;
+                case ApiResultErrorSeverity.Success: ShowSuccess(apiErrorMessage.errorMessage); break;
                 case ApiResultErrorSeverity.Info: ShowInformation(apiErrorMessage.errorMessage); break;
                 case ApiResultErrorSeverity.Error: ShowError(apiErrorMessage.errorMessage); break;
                 default: break;
@@ -141,12 +141,12 @@ namespace Mailroom.Services
         /// </summary>
         public static void ShowDirtyWarningAlert(object context, Action success, Action unsuccess)
         {
-            var wdr = new YesNoDialog(Resources.msg_elementIsDirtyTitle,
+            var dialog = new YesNoDialog(Resources.msg_elementIsDirtyTitle,
                 Resources.msg_elementIsDirtyBody, (() => { success(); }), (() =>
                 {
                     unsuccess();
                 }));
-            wdr.ShowDialog();
+            dialog.ShowDialog();
         }
     }
 }

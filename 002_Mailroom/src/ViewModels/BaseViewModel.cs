@@ -38,21 +38,6 @@ namespace Mailroom.ViewModels
     /// </summary>
     public class BaseViewModel : BlankViewModel
     {
-        /// <summary>
-        /// The state of a detail item: 0 while it is being added, 1 while viewed, 2 while edited.
-        /// </summary>
-        public static class BaseDetailState
-        {
-            public const short NEW = Core.Helpers.ModelState.New;
-            public const short VIEW = Core.Helpers.ModelState.View;
-            public const short EDIT = Core.Helpers.ModelState.Edit;
-        }
-
-        public static class State
-        {
-            public const short New = BaseDetailState.NEW;
-        }
-
         public void ShowMessage(ApiErrorMessage message)
         {
             ForceMainThreadAction(() => WindowsNotificationService.ShowMessage(message));

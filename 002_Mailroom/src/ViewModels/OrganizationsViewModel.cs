@@ -60,9 +60,9 @@ namespace Mailroom.ViewModels
                 else
                 {
                     Set(ref _selected, value);
-                    // A NEW organization has nothing stored yet, so contacts are loaded only for
+                    // A new organization has nothing stored yet, so contacts are loaded only for
                     // existing ones.
-                    if (value != null && Selected.ModelState != BaseViewModel.BaseDetailState.NEW)
+                    if (value != null && Selected.ModelState != Core.Helpers.ModelState.New)
                     {
                         Selected.LoadContactsFromOrganization();
                     }
@@ -155,7 +155,7 @@ namespace Mailroom.ViewModels
                                                      ExecuteSaveOrganization, ExecuteDeleteOrganization);
                 
                 // State is set before assignment, so the setter loads no contacts for it.
-                organization.SetStateTo(BaseDetailState.NEW);
+                organization.SetStateTo(Core.Helpers.ModelState.New);
                 Selected = organization;
             }
             catch (Exception e)

@@ -450,14 +450,14 @@ namespace Mailroom.ViewModels.MailViews
                 // change nothing.
                 FileUploaderService.AddFileToUpload(new FileUploadEntry(success.Id, attach.Path, success.Size, (progress) =>
                 {
-                    var bbb = Attaches.FirstOrDefault(q => q.Id == success.Id);
-                    if (bbb != null)
-                        bbb.Progress = progress;
+                    var listed = Attaches.FirstOrDefault(q => q.Id == success.Id);
+                    if (listed != null)
+                        listed.Progress = progress;
                 }, () =>
                 {
-                    var bbb = Attaches.FirstOrDefault(q => q.Id == success.Id);
-                    if (bbb != null)
-                        bbb.Status = 1;
+                    var listed = Attaches.FirstOrDefault(q => q.Id == success.Id);
+                    if (listed != null)
+                        listed.Status = 1;
                 }, ShowMessages));
 
 
@@ -504,14 +504,14 @@ namespace Mailroom.ViewModels.MailViews
                         // "memory" is only a marker.
                         FileUploaderService.AddFileToUpload(new FileUploadEntry(success.Id, entry.Value, (progress) =>
                         {
-                            var bbb = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
-                            if (bbb != null)
-                                bbb.Progress = progress;
+                            var listed = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
+                            if (listed != null)
+                                listed.Progress = progress;
                         }, () =>
                         {
-                            var bbb = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
-                            if (bbb != null)
-                                bbb.Status = 1;
+                            var listed = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
+                            if (listed != null)
+                                listed.Status = 1;
                             // The editor reads the image back only now that its bytes are all up.
                             ForceMainThreadAction(LoadAttaches);
                         }, ShowMessages));
@@ -548,14 +548,14 @@ namespace Mailroom.ViewModels.MailViews
 
                 FileUploaderService.AddFileToUpload(new FileUploadEntry(success.Id, newAttach.Path, success.Size, (progress) =>
                 {
-                    var bbb = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
-                    if (bbb != null)
-                        bbb.Progress = progress;
+                    var listed = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
+                    if (listed != null)
+                        listed.Progress = progress;
                 }, () =>
                 {
-                    var bbb = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
-                    if (bbb != null)
-                        bbb.Status = 1;
+                    var listed = AttachmentList.Attaches.FirstOrDefault(q => q.Id == success.Id);
+                    if (listed != null)
+                        listed.Status = 1;
                 }, ShowMessages));
 
             }, ShowMessages);

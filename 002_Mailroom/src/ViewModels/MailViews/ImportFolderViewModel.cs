@@ -472,20 +472,20 @@ namespace Mailroom.ViewModels.MailViews
                         // The running totals here are only preview counts. ExecuteDirectoryImport
                         // recomputes them from PreviewCollection before uploading.
                         _totalMails++;
-                        ImportFolderItemPreviewViewModel vn = new ImportFolderItemPreviewViewModel();
-                        vn.AttachPaths = new ObservableCollection<string>();
-                        vn.AttachPaths.Add(thisFile.Path);
-                        _totalAttachments += vn.AttachPaths.Count;
-                        vn.Subject = thisFile.Name;
-                        vn.Body = thisFile.Name;
-                        vn.Date = thisFile.DateOfCreation;
+                        ImportFolderItemPreviewViewModel preview = new ImportFolderItemPreviewViewModel();
+                        preview.AttachPaths = new ObservableCollection<string>();
+                        preview.AttachPaths.Add(thisFile.Path);
+                        _totalAttachments += preview.AttachPaths.Count;
+                        preview.Subject = thisFile.Name;
+                        preview.Body = thisFile.Name;
+                        preview.Date = thisFile.DateOfCreation;
                         if (MailType != null)
                         {
-                            vn.MailType = MailType;
+                            preview.MailType = MailType;
                         }
-                        vn.lstMailType = lstMailType;
-                        vn.TagPayload.AddTag(new mTag() { Name = thisFile.Name});
-                        PreviewCollection.Add(vn);
+                        preview.lstMailType = lstMailType;
+                        preview.TagPayload.AddTag(new mTag() { Name = thisFile.Name});
+                        PreviewCollection.Add(preview);
                         
                     }
                 }
@@ -497,21 +497,21 @@ namespace Mailroom.ViewModels.MailViews
                     {
 
                         _totalMails++;
-                        ImportFolderItemPreviewViewModel vn = new ImportFolderItemPreviewViewModel();
+                        ImportFolderItemPreviewViewModel preview = new ImportFolderItemPreviewViewModel();
                         // The folder's files plus those of unselected subfolders; selected
                         // subfolders produce their own document.
-                        vn.AttachPaths = new ObservableCollection<string>(GetFilesForPreview(item));
-                        _totalAttachments += vn.AttachPaths.Count;
-                        vn.Subject = item.Name;
-                        vn.Body = item.Name;
-                        vn.Date = item.DateOfCreation;
+                        preview.AttachPaths = new ObservableCollection<string>(GetFilesForPreview(item));
+                        _totalAttachments += preview.AttachPaths.Count;
+                        preview.Subject = item.Name;
+                        preview.Body = item.Name;
+                        preview.Date = item.DateOfCreation;
                         if (MailType != null)
                         {
-                            vn.MailType = MailType;
+                            preview.MailType = MailType;
                         }
-                        vn.lstMailType = lstMailType;
-                        vn.TagPayload.AddTag(new mTag() { Name = item.Name });
-                        PreviewCollection.Add(vn);
+                        preview.lstMailType = lstMailType;
+                        preview.TagPayload.AddTag(new mTag() { Name = item.Name });
+                        PreviewCollection.Add(preview);
                     }
                 }
 
@@ -532,19 +532,19 @@ namespace Mailroom.ViewModels.MailViews
 
                     foreach (var thisFile in thisItems)
                     {
-                        ImportFolderItemPreviewViewModel vn = new ImportFolderItemPreviewViewModel();
-                        vn.AttachPaths = new ObservableCollection<string>();
-                        vn.AttachPaths.Add(thisFile.Path);
-                        vn.Subject = thisFile.Name;
-                        vn.Body = thisFile.Name;
-                        vn.Date = thisFile.DateOfCreation;
+                        ImportFolderItemPreviewViewModel preview = new ImportFolderItemPreviewViewModel();
+                        preview.AttachPaths = new ObservableCollection<string>();
+                        preview.AttachPaths.Add(thisFile.Path);
+                        preview.Subject = thisFile.Name;
+                        preview.Body = thisFile.Name;
+                        preview.Date = thisFile.DateOfCreation;
                         if (MailType != null)
                         {
-                            vn.MailType = MailType;
+                            preview.MailType = MailType;
                         }
-                        vn.lstMailType = lstMailType;
-                        vn.TagPayload.AddTag(new mTag() { Name = thisFile.Name });
-                        PreviewCollection.Add(vn);
+                        preview.lstMailType = lstMailType;
+                        preview.TagPayload.AddTag(new mTag() { Name = thisFile.Name });
+                        PreviewCollection.Add(preview);
 
                     }
 
@@ -553,19 +553,19 @@ namespace Mailroom.ViewModels.MailViews
                 else if (GetFilesForPreview(directoryTarget).Any())
                 {
                     _totalMails++;
-                    ImportFolderItemPreviewViewModel vn = new ImportFolderItemPreviewViewModel();
-                    vn.AttachPaths = new ObservableCollection<string>(GetFilesForPreview(directoryTarget));
-                    _totalAttachments += vn.AttachPaths.Count;
-                    vn.Subject = directoryTarget.Name;
-                    vn.Body = directoryTarget.Name;
-                    vn.Date = directoryTarget.DateOfCreation;
+                    ImportFolderItemPreviewViewModel preview = new ImportFolderItemPreviewViewModel();
+                    preview.AttachPaths = new ObservableCollection<string>(GetFilesForPreview(directoryTarget));
+                    _totalAttachments += preview.AttachPaths.Count;
+                    preview.Subject = directoryTarget.Name;
+                    preview.Body = directoryTarget.Name;
+                    preview.Date = directoryTarget.DateOfCreation;
                     if (MailType != null)
                     {
-                        vn.MailType = MailType;
+                        preview.MailType = MailType;
                     }
-                    vn.lstMailType = lstMailType;
-                    vn.TagPayload.AddTag(new mTag() { Name = directoryTarget.Name });
-                    PreviewCollection.Add(vn);
+                    preview.lstMailType = lstMailType;
+                    preview.TagPayload.AddTag(new mTag() { Name = directoryTarget.Name });
+                    PreviewCollection.Add(preview);
 
                 }
 
@@ -671,17 +671,17 @@ namespace Mailroom.ViewModels.MailViews
                     return;
                 }
 
-                ImportFolderItemPreviewViewModel r = PreviewCollection[i];
+                ImportFolderItemPreviewViewModel preview = PreviewCollection[i];
 
                 // A preview without its own type falls back to the dialog-wide type checked above.
-                if (r.MailType == null)
+                if (preview.MailType == null)
                 {
-                    r.MailType = MailType;
+                    preview.MailType = MailType;
                 }
 
-                r.AttachmentProgressCallback = IndividualAttachmentProgressCallback;
+                preview.AttachmentProgressCallback = IndividualAttachmentProgressCallback;
 
-                r.ExecuteSaveNewMail(delegate
+                preview.ExecuteSaveNewMail(delegate
                 {
                     rec_ExecuteSaveMail(i + 1);
                     MailUploadedCallback();
