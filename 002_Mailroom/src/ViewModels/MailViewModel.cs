@@ -130,20 +130,20 @@ namespace Mailroom.ViewModels
             }
         }
 
-        public List<Mailroom.ViewModels.Detail.JournalViewModel> listJournals { get; set; }
-        public List<Mailroom.ViewModels.Detail.MailTypeViewModel> listMailTypes { get; set; }
-        public List<Mailroom.ViewModels.Detail.DepartmentViewModel> listDepartments { get; set; }
-        public List<Mailroom.ViewModels.Detail.OrganizationViewModel> listOrganizations { get; set; }
+        public List<JournalViewModel> listJournals { get; set; }
+        public List<MailTypeViewModel> listMailTypes { get; set; }
+        public List<DepartmentViewModel> listDepartments { get; set; }
+        public List<OrganizationViewModel> listOrganizations { get; set; }
         private List<DepartmentViewModel> _allDepartments = new List<DepartmentViewModel>();
         private List<OrganizationViewModel> _allOrganizations = new List<OrganizationViewModel>();
         public List<string> listYears { get; set; }
         public List<string> listMonths { get; set; }
         public string SelectedYear { get; set; }
         public string SelectedMonth { get; set; }
-        public Mailroom.ViewModels.Detail.JournalViewModel SelectedJournal { get; set; }
-        public Mailroom.ViewModels.Detail.MailTypeViewModel SelectedMailType { get; set; }
-        public Mailroom.ViewModels.Detail.DepartmentViewModel SelectedDepartment { get; set; }
-        public Mailroom.ViewModels.Detail.OrganizationViewModel SelectedOrganization { get; set; }
+        public JournalViewModel SelectedJournal { get; set; }
+        public MailTypeViewModel SelectedMailType { get; set; }
+        public DepartmentViewModel SelectedDepartment { get; set; }
+        public OrganizationViewModel SelectedOrganization { get; set; }
 
         public RelayCommand Command_ClearYear { get; private set; }
         public RelayCommand Command_ClearMonth { get; private set; }
@@ -191,8 +191,8 @@ namespace Mailroom.ViewModels
         public RelayCommand Command_ExecuteClearFilters { get; private set; }
 
 
-        private MaterialDesignExtensions.Model.BaseNavigationItem _selectedMain;
-        public MaterialDesignExtensions.Model.BaseNavigationItem SelectedMain
+        private BaseNavigationItem _selectedMain;
+        public BaseNavigationItem SelectedMain
         {
             get => _selectedMain;
             set
@@ -277,12 +277,12 @@ namespace Mailroom.ViewModels
         private List<BaseNavigationItem> _navigationItemsMailType;
         public List<BaseNavigationItem> NavigationItemsMailType { get => _navigationItemsMailType; }
 
-        private MaterialDesignExtensions.Model.BaseNavigationItem _selectedMailType;
+        private BaseNavigationItem _selectedMailType;
 
         private List<string> _navigationItemsJournalFull;
         private ObservableCollection<ArchiveTreeStructureViewModel> _navigationItemsJournal;
         public ObservableCollection<ArchiveTreeStructureViewModel> NavigationItemsJournal { get => _navigationItemsJournal; }
-        public List<Mailroom.ViewModels.Detail.MailTypeViewModel> lstMailType { get; set; }
+        public List<MailTypeViewModel> lstMailType { get; set; }
 
         public MailViewModel(MailService mailService)
         {
@@ -376,14 +376,14 @@ namespace Mailroom.ViewModels
             {
                 // A new list is created on each load so a refresh (see ExecuteClearFilters) does
                 // not append duplicates.
-                lstMailType = new List<Mailroom.ViewModels.Detail.MailTypeViewModel>();
-                var _mailTypeService = ServiceProvider.GetService<MailTypeService>();
-                _mailTypeService.GetAll((data) =>
+                lstMailType = new List<MailTypeViewModel>();
+                var mailTypeService = ServiceProvider.GetService<MailTypeService>();
+                mailTypeService.GetAll((data) =>
                 {
                     data.ForEach(
                         o =>
                         {
-                            lstMailType.Add(new Mailroom.ViewModels.Detail.MailTypeViewModel(o));
+                            lstMailType.Add(new MailTypeViewModel(o));
                         }
                         );
                     // Notifies "MailType", which is not a property of this class; the binding for
@@ -405,7 +405,7 @@ namespace Mailroom.ViewModels
             _navigationItemsMain = new List<BaseNavigationItem>();
             _navigationItemTag = new Dictionary<BaseNavigationItem, Guid>();
 
-            var mainInbox = new MaterialDesignExtensions.Model.FirstLevelNavigationItem()
+            var mainInbox = new FirstLevelNavigationItem()
             {
                 Label = "Inbox",
                 Icon = PackIconKind.FileDocument,
@@ -443,12 +443,12 @@ namespace Mailroom.ViewModels
                 ForceMainThreadAction(FilterMenuItems);
             }, ShowMessages);
 
-            listMailTypes = new List<Mailroom.ViewModels.Detail.MailTypeViewModel>();
+            listMailTypes = new List<MailTypeViewModel>();
             _mailtypeService.GetAll((data) =>
             {
                 data.ForEach((q) =>
                 {
-                    listMailTypes.Add(new Mailroom.ViewModels.Detail.MailTypeViewModel(q));
+                    listMailTypes.Add(new MailTypeViewModel(q));
                 });
                 ForceMainThreadAction(() => { listMailTypes = listMailTypes.ToList(); OnPropertyChanged(nameof(listMailTypes)); });
             }, ShowMessages);
@@ -476,18 +476,18 @@ namespace Mailroom.ViewModels
             // name is March; code that reads the month must allow for this prefix.
             listMonths = new List<string>()
             {
-                "01 - " + Mailroom.Language.Resources.Month_January,
-                "02 - " + Mailroom.Language.Resources.Month_February,
-                "03 - " + Mailroom.Language.Resources.Month_March,
-                "04 - " + Mailroom.Language.Resources.Month_April,
-                "05 - " + Mailroom.Language.Resources.Month_May,
-                "06 - " + Mailroom.Language.Resources.Month_June,
-                "07 - " + Mailroom.Language.Resources.Month_July,
-                "08 - " + Mailroom.Language.Resources.Month_August,
-                "09 - " + Mailroom.Language.Resources.Month_September,
-                "10 - " + Mailroom.Language.Resources.Month_October,
-                "11 - " + Mailroom.Language.Resources.Month_November,
-                "12 - " + Mailroom.Language.Resources.Month_December,
+                "01 - " + Resources.Month_January,
+                "02 - " + Resources.Month_February,
+                "03 - " + Resources.Month_March,
+                "04 - " + Resources.Month_April,
+                "05 - " + Resources.Month_May,
+                "06 - " + Resources.Month_June,
+                "07 - " + Resources.Month_July,
+                "08 - " + Resources.Month_August,
+                "09 - " + Resources.Month_September,
+                "10 - " + Resources.Month_October,
+                "11 - " + Resources.Month_November,
+                "12 - " + Resources.Month_December,
             };
 
             OnPropertyChanged(nameof(NavigationItemsMain));
@@ -526,7 +526,7 @@ namespace Mailroom.ViewModels
                 {
                     // The folder import dialog is modal; its callback reloads the list after the
                     // import finishes.
-                    new ImportFolderPage(new Mailroom.ViewModels.MailViews.ImportFolderViewModel(dialog.SelectedPath, () =>
+                    new ImportFolderPage(new ImportFolderViewModel(dialog.SelectedPath, () =>
                     {
                         IsSearching = true;
                         mailViewModel.GotoPage(AdvanceSearchQueryViewModel.ToEmptySearch(), () =>
@@ -576,7 +576,7 @@ namespace Mailroom.ViewModels
                 ShowMessage(new ApiErrorMessage()
                 {
                     errorSeverity = ApiResultErrorSeverity.Warning,
-                    errorMessage = Mailroom.Language.Resources.msg_NoTemplateTarget
+                    errorMessage = Resources.msg_NoTemplateTarget
                 });
                 return;
             }
@@ -606,7 +606,7 @@ namespace Mailroom.ViewModels
                 // The selection comes from the callback given to the common mail view model; with
                 // nothing selected the command does nothing and shows no message.
                 if (_selectedMail == null) return;
-                new YesNoDialog(Mailroom.Language.Resources.lbl_Mail, Mailroom.Language.Resources.msg_MailtEliminationConfirmation + " [ " + _selectedMail.Subject + " ] ?, ", () =>
+                new YesNoDialog(Resources.lbl_Mail, Resources.msg_MailtEliminationConfirmation + " [ " + _selectedMail.Subject + " ] ?, ", () =>
                 {
                     // A separate service instance is used and disposed here rather than the
                     // injected one.
