@@ -102,9 +102,9 @@ namespace Mailroom.ViewModels.Detail
         public virtual void InitializeVisibilities()
         {
             // Initialize visibilities
-            ModelState = 1;
-            Command_SetPageToEdit = new RelayCommand(() => { SetStateTo(2); }, () => { return true; });
-            Command_SetPageToDetails = new RelayCommand(() => { SetStateTo(1); }, () => { return true; });
+            ModelState = Core.Helpers.ModelState.View;
+            Command_SetPageToEdit = new RelayCommand(() => { SetStateTo(Core.Helpers.ModelState.Edit); }, () => { return true; });
+            Command_SetPageToDetails = new RelayCommand(() => { SetStateTo(Core.Helpers.ModelState.View); }, () => { return true; });
             SetVisibility();
         }
 
@@ -127,13 +127,13 @@ namespace Mailroom.ViewModels.Detail
             // set Visibilities
             switch (ModelState)
             {
-                case 0: // Adding State
+                case Core.Helpers.ModelState.New:
                     _isEditVisibility = Visibility.Visible;
                     break;
-                case 1: // Viewing State
+                case Core.Helpers.ModelState.View:
                     _isDetailVisibility = Visibility.Visible;
                     break;
-                case 2: // Editing State
+                case Core.Helpers.ModelState.Edit:
                     _isEditVisibility = Visibility.Visible;
                     break;
             }

@@ -91,7 +91,7 @@ namespace Mailroom.ViewModels.MailViews
         {
             // The query is deferred and runs when the callback enumerates it, after which the
             // dialog closes.
-            IEnumerable<TagViewModel> tags = Tags.Where(q => q.State == 1);
+            IEnumerable<TagViewModel> tags = Tags.Where(q => q.State == (int)RuleMailStates.RuleMailActive);
             _saveCallback.Invoke(tags);
             Dialog.Close();
         }
@@ -106,8 +106,8 @@ namespace Mailroom.ViewModels.MailViews
             // Lowercased and trimmed so the same word selected with different case or spacing
             // gives the same name. Duplicates are still added, because no check is made.
             var value = SelectedText.Trim().ToLower();
-            // A new tag starts selected (State 1), so it is saved unless the user deselects it.
-            Tags.Add(new TagViewModel() {Name = value, State = 1 });
+            // A new tag starts selected (RuleMailActive), so it is saved unless the user deselects it.
+            Tags.Add(new TagViewModel() {Name = value, State = (short)RuleMailStates.RuleMailActive });
             OnPropertyChanged("Tags");
         }
 
@@ -115,7 +115,7 @@ namespace Mailroom.ViewModels.MailViews
         {
             foreach (var item in Tags)
             {
-                item.State = 1;
+                item.State = (short)RuleMailStates.RuleMailActive;
             }
 
             OnPropertyChanged("Tags");
@@ -125,7 +125,7 @@ namespace Mailroom.ViewModels.MailViews
         {
             foreach (var item in Tags)
             {
-                item.State = 0;
+                item.State = (short)RuleMailStates.RuleMailInactive;
             }
 
             OnPropertyChanged("Tags");
