@@ -133,10 +133,8 @@ namespace Mailroom.Core.Helpers
                 }
                 else
                 {
-                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
                     // An HTTP failure becomes a single message with code 1 and the reason phrase.
-                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                    messages.Invoke(lst);
+                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
                 }
             }
             catch (Exception ex)
@@ -169,9 +167,7 @@ namespace Mailroom.Core.Helpers
                     });
                 }
                 else {
-                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                    messages.Invoke(lst);
+                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
                 }
             }
             catch (Exception ex)
@@ -218,9 +214,7 @@ namespace Mailroom.Core.Helpers
                 else
                 {
                     failed.Invoke();
-                    List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                    lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                    messages.Invoke(lst);
+                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
                 }
             }
             catch (Exception ex)
@@ -264,9 +258,7 @@ namespace Mailroom.Core.Helpers
                     }
                     else
                     {
-                        List<ApiErrorMessage> lst = new List<ApiErrorMessage>();
-                        lst.Add(new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error });
-                        messages.Invoke(lst);
+                        messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
                     }
                 }
                 catch (Exception ex)
@@ -332,13 +324,13 @@ namespace Mailroom.Core.Helpers
         //-------------------------------------------------------------------------------------
         // gets all new entries since terminalId perspective
         //-------------------------------------------------------------------------------------
-        public virtual async void SyncNewEntries<T>(Guid terminalId, Action<ApiResult<List<T>>> success, Action<List<string>> err)
+        public virtual async void SyncNewEntries<TEntry>(Guid terminalId, Action<ApiResult<List<TEntry>>> success, Action<List<string>> err)
         {
             var response = await GetClient().GetAsync($"/api/{_controllerName}/Sync/{terminalId}");
 
             if (response.IsSuccessStatusCode)
             {
-                response.Extract<ApiResult<List<T>>>(result =>
+                response.Extract<ApiResult<List<TEntry>>>(result =>
                 {
 
                     // The whole ApiResult is passed on with its status unchecked, so the caller
@@ -392,9 +384,7 @@ namespace Mailroom.Core.Helpers
                 {
 
                     // This ApiResult is built only to pull error messages out of the failed response.
-                    ApiResult<mTag> apiResult = new ApiResult<mTag>(response);
-
-                    messages.Invoke(apiResult.apiErrorMessages);
+                    messages.Invoke(new ApiResult<mTag>(response).apiErrorMessages);
 
                 }
             }

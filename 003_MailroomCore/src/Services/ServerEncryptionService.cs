@@ -27,7 +27,7 @@ namespace Mailroom.Core.Services
                 byte[] baData = Encoding.UTF8.GetBytes(strToEncrypt);
                 //Teil 1
                 int iRest = baData.Length % RSA_BLOCKSIZE;
-                int iNum = (int)Math.Floor((double)(baData.Length / RSA_BLOCKSIZE));
+                int iNum = baData.Length / RSA_BLOCKSIZE;
                 bool bNoRemainder = false;
                 if (!iRest.Equals(0))
                 {
@@ -52,7 +52,7 @@ namespace Mailroom.Core.Services
                 rsa.Clear();
                 return Convert.ToBase64String(result);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -83,7 +83,7 @@ namespace Mailroom.Core.Services
                 rsa.Clear();
                 return Encoding.UTF8.GetString(res);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -102,7 +102,7 @@ namespace Mailroom.Core.Services
                 }
                 return bytes;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new byte[0];
             }
@@ -119,7 +119,7 @@ namespace Mailroom.Core.Services
                 }
                 return result.ToString();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }

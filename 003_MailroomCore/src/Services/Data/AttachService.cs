@@ -90,7 +90,7 @@ namespace Mailroom.Core.Services.Data
                                     {
                                         // Decimal math avoids integer truncation; e.g. 4096 of
                                         // 10000 bytes gives 40.96, rounded to 41.
-                                        var percent = (int)Math.Round((decimal)100 * (Convert.ToDecimal(totalBytesRead) / Convert.ToDecimal(totalBytes.Value)));
+                                        var percent = (int)Math.Round(100m * (Convert.ToDecimal(totalBytesRead) / Convert.ToDecimal(totalBytes.Value)));
                                         progressCallback(percent);
                                     }
 
@@ -195,7 +195,7 @@ namespace Mailroom.Core.Services.Data
 
             while (keepTracking)
             {
-                int percent = (int)Math.Round((double)100d * ((double)streamToTrack.Position / (double)streamToTrack.Length));
+                int percent = (int)Math.Round(100d * ((double)streamToTrack.Position / streamToTrack.Length));
 
                 if (percent != memory)
                 {
@@ -223,7 +223,7 @@ namespace Mailroom.Core.Services.Data
             int memory = -1;
             while (keepTracking && streamToTrack.CanRead)
             {
-                int percent = (int)Math.Round((double)100d * ((double)streamToTrack.Position / (double)streamToTrack.Length));
+                int percent = (int)Math.Round(100d * ((double)streamToTrack.Position / streamToTrack.Length));
 
                 if (percent != memory)
                 {
