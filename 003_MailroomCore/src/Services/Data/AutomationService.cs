@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mailroom.Core.LocalModels.Automation;
+using Mailroom.Core.Models.Data.Mail;
 using Mailroom.Core.Models.Data.Tag;
 using Mailroom.Core.Models.Runtime;
 
@@ -35,19 +36,19 @@ namespace Mailroom.Core.Services.Data
                 foreach (var autoJobTag in LocalDatabaseService.FindAll<AutomationJobTag>(q => q.AutomationJobId == job.Id).ToList())
                 {
 
-                    var auotJobMtag = new mTag { Id = autoJobTag.TagId, Name = autoJobTag.TagName };
+                    var jobTag = new mTag { Id = autoJobTag.TagId, Name = autoJobTag.TagName };
                     switch (autoJobTag.TagType)
                     {
-                        case 0:
-                            job.From.Add(auotJobMtag);
+                        case (short)mMailTagCollectionType.From:
+                            job.From.Add(jobTag);
                             break;
 
-                        case 1:
-                            job.To.Add(auotJobMtag);
+                        case (short)mMailTagCollectionType.To:
+                            job.To.Add(jobTag);
                             break;
 
-                        case 2:
-                            job.Tags.Add(auotJobMtag);
+                        case (short)mMailTagCollectionType.Tags:
+                            job.Tags.Add(jobTag);
                             break;
 
                         // Rows with any other TagType are silently ignored.
@@ -79,7 +80,7 @@ namespace Mailroom.Core.Services.Data
                         AutomationJobId = newJob.Id,
                         TagId = addTag.Id,
                         TagName = addTag.Name,
-                        TagType = 2,
+                        TagType = (short)mMailTagCollectionType.Tags,
                         AreaId = RuntimePreferences.AreaId
                     });
                 }
@@ -92,7 +93,7 @@ namespace Mailroom.Core.Services.Data
                         AutomationJobId = newJob.Id,
                         TagId = addFrom.Id,
                         TagName = addFrom.Name,
-                        TagType = 0,
+                        TagType = (short)mMailTagCollectionType.From,
                         AreaId = RuntimePreferences.AreaId
                     });
                 }
@@ -105,7 +106,7 @@ namespace Mailroom.Core.Services.Data
                         AutomationJobId = newJob.Id,
                         TagId = addTo.Id,
                         TagName = addTo.Name,
-                        TagType = 1,
+                        TagType = (short)mMailTagCollectionType.To,
                         AreaId = RuntimePreferences.AreaId
                     });
                 }

@@ -97,12 +97,11 @@ namespace Mailroom.Core.Services.Data
             }
         }
         /// <summary>
-        /// Throws if no preferences row exists or MailView holds no value, because the result is
-        /// unwrapped with a cast to bool.
+        /// Throws if no preferences row exists.
         /// </summary>
         public bool GetMailView()
         {
-            return (bool)LocalDatabaseService.FindFirst<LocalPreferences>().MailView;
+            return LocalDatabaseService.FindFirst<LocalPreferences>().MailView;
         }
         /// <summary>
         /// Reads the single preferences row, changes only MailView and writes the whole row back.
@@ -205,8 +204,8 @@ namespace Mailroom.Core.Services.Data
 
         public async void SearchDocumentsForBarcode(mSearchQuery query, Action<List<mAttach>> success, Action<List<ApiErrorMessage>> messages)
         {
-            var quer = "/api/" + _controllerName + "/SearchDocumentsForBarcode";
-            var response = await GetClient().PostAsJsonAsync(quer, query);
+            var uri = "/api/" + _controllerName + "/SearchDocumentsForBarcode";
+            var response = await GetClient().PostAsJsonAsync(uri, query);
 
             if (response.IsSuccessStatusCode)
             {
@@ -248,8 +247,8 @@ namespace Mailroom.Core.Services.Data
                 {
                     if (taskId != cancelationTokenId) { return; }
 
-                    var q = "/api/" + _controllerName + "/SearchDocuments";
-                    var response = await GetClient().PostAsJsonAsync(q, query);
+                    var uri = "/api/" + _controllerName + "/SearchDocuments";
+                    var response = await GetClient().PostAsJsonAsync(uri, query);
 
                     // Checked again after the network call, since a newer search may have started
                     // while this one was waiting.
