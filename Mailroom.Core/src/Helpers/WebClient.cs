@@ -134,7 +134,7 @@ namespace Mailroom.Core.Helpers
                 else
                 {
                     // An HTTP failure becomes a single message with code 1 and the reason phrase.
-                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
+                    messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
                 }
             }
             catch (Exception ex)
@@ -167,7 +167,7 @@ namespace Mailroom.Core.Helpers
                     });
                 }
                 else {
-                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
+                    messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
                 }
             }
             catch (Exception ex)
@@ -214,7 +214,7 @@ namespace Mailroom.Core.Helpers
                 else
                 {
                     failed.Invoke();
-                    messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
+                    messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
                 }
             }
             catch (Exception ex)
@@ -258,7 +258,7 @@ namespace Mailroom.Core.Helpers
                     }
                     else
                     {
-                        messages.Invoke(new List<ApiErrorMessage>() { new ApiErrorMessage() { errorCode = 1, errorMessage = response.ReasonPhrase.ToString(), errorSeverity = ApiResultErrorSeverity.Error } });
+                        messages.Invoke(new ApiResult<T>(response).apiErrorMessages);
                     }
                 }
                 catch (Exception ex)
